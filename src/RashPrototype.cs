@@ -836,7 +836,7 @@ public class RashPrototype : MonoBehaviour
     /// </summary>
     void CreateSceneryDetails(Material fallbackMaterial)
     {
-        var trees = new System.Collections.Generic.List<RashCourse.Model>(),
+        System.Collections.Generic.List<RashCourse.Model> trees = new System.Collections.Generic.List<RashCourse.Model>(),
             buildings = new System.Collections.Generic.List<RashCourse.Model>();
         foreach (var m in RashCourse.Data.models)
         {

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public sealed class RashRoadActors
 {
-    public enum Kind { Pedestrian, SmallAnimal, LargeAnimal, FlagGirl }
+    public enum Kind { Pedestrian, SmallAnimal, LargeAnimal, FlagGirl, Vehicle }
     public sealed class Actor
     {
         public Kind Type; public bool Enabled = true; public float Distance, PreviousDistance, StartDistance, Lane, PreviousLane, StartLane, Down, Radius, SlideSpeed;
@@ -284,7 +284,7 @@ public static class RashRoadGeometry
 }
 public sealed class RashRoadObstacle
 {
-    public enum EffectKind { Solid, Slippery, Ramp }
+    public enum EffectKind { Solid, Slippery, Ramp, None = Solid }
     public EffectKind Effect;
     public float Distance, Lane, Radius;
     public string Name;
