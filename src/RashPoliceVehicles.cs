@@ -105,7 +105,7 @@ public sealed class RashPoliceVehicles
     /// </summary>
     public int ResolveTraffic(RashTraffic traffic, RashCrossTraffic crossTraffic, float playerDistance)
     {
-        if (!GroundVehicleActive) return 0;
+        if (!GroundVehicleActive || Mathf.Abs(Car.Distance - playerDistance) > 400) return 0;
         int count = 0;
         foreach (var car in traffic.Cars)
             if (car.Speed != 0 && Mathf.Abs(car.Lane - Car.Lane) < 4.18f && Mathf.Abs(car.Distance - Car.Distance) < 8.36f)

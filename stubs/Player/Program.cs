@@ -26,7 +26,11 @@ static class Program
             else steps.Add(args[i]);
         }
         EngineHost.Start(typeof(RashPrototype).Assembly, engineArgs.ToArray());
-        if (pad != null) EngineHost.PlugIn(pad);
+        if (pad != null)
+        {
+            try { EngineHost.PlugIn(pad); }
+            catch (ArgumentException) { return Usage("-pad " + pad); }
+        }
         foreach (string step in steps)
         {
             if (EngineHost.QuitRequested) break;
@@ -44,7 +48,15 @@ static class Program
                 frames = idle;
             }
             string[] held = keys.Length == 0 ? new string[0] : keys.Split('+');
-            for (int f = 0; f < frames && !EngineHost.QuitRequested; f++) EngineHost.Frame(held);
+            try
+            {
+                for (int f = 0; f < frames && !EngineHost.QuitRequested; f++) EngineHost.Frame(held);
+            }
+            catch (ArgumentException error)
+            {
+                Console.Error.WriteLine(error.Message);
+                return Usage(step);
+            }
         }
         EngineHost.Quit();
         return 0;
@@ -52,7 +64,7 @@ static class Program
 
     static int Usage(string step)
     {
-        Console.Error.WriteLine("Bad step '" + step + "'. Usage: [-batchmode] [-pad xbox|dualsense|joystick] STEP... (N, KEY, KEY*N, KEY+KEY*N)");
+        Console.Error.WriteLine("Bad argument '" + step + "'. Usage: [-batchmode] [-pad xbox|dualsense|joystick] STEP... (N, KEY, KEY*N, KEY+KEY*N)");
         return 2;
     }
 }
