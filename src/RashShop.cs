@@ -20,6 +20,9 @@ public sealed class RashShop
     /// </summary>
     public int HomeSelection { get; private set; }
     public bool Confirm { get; private set; }
+    /// <summary>
+    /// The confirmation starts on YES, as its prompt says Select buys; an arrow toggles NO.
+    /// </summary>
     public bool Yes { get; private set; }
     public string Message { get; private set; } = "";
     public int SelectedBike { get; private set; }
@@ -69,7 +72,7 @@ public sealed class RashShop
             else if (select)
             {
                 if (SelectedBike == garage.OwnedBike) Message = "YOU ALREADY OWN IT";
-                else { Confirm = true; Yes = false; }
+                else { Confirm = true; Yes = true; }
             }
             return false;
         }
@@ -84,7 +87,7 @@ public sealed class RashShop
             else if (select)
             {
                 if ((garage.Upgrades & 1 << Cursor) != 0) Message = "ALREADY INSTALLED";
-                else { Confirm = true; Yes = false; }
+                else { Confirm = true; Yes = true; }
             }
             return false;
         }
