@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -30,6 +31,15 @@ static class Game
         Log.Clear();
         EngineHost.Start(typeof(RashPrototype).Assembly, args);
     }
+
+    /// <summary>The game's driver object, as the boot created it.</summary>
+    public static RashPrototype Driver => UnityEngine.Object.FindFirstObjectByType<RashPrototype>();
+
+    /// <summary>Reads one of the driver's private fields (the driver has no public surface).</summary>
+    public static T Get<T>(string field) => (T)typeof(RashPrototype).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Driver);
+
+    /// <summary>The screen the driver shows, by its GameScreen name.</summary>
+    public static string Screen => Get<object>("screen").ToString();
 
     /// <summary>Runs the steps as the Player reads them: N idle frames, KEY, KEY*N, KEY+KEY*N.</summary>
     public static void Run(params string[] steps)
