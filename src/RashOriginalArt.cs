@@ -18,7 +18,6 @@ public sealed class RashOriginalArt : MonoBehaviour
         public Renderer[] cubes;
         public float flash, lean, flight, stun, wheelie, clock, bounce;
         public bool down, electric, celebrating;
-        public RashWeapon weapon;
     }
     /// <summary>The cockpit art RashHudGraphics builds from; all of it must load for the art HUD.</summary>
     static readonly string[] HudArt = { "hud_base", "Hud/font_white", "Hud/font_green", "Hud/odometer_reels", "Hud/speed_digits", "Hud/place_label" };
@@ -29,7 +28,6 @@ public sealed class RashOriginalArt : MonoBehaviour
     readonly Dictionary<RashWeapon, Sprite> weaponSprites = new Dictionary<RashWeapon, Sprite>();
     readonly SpriteRenderer[] skyImages = new SpriteRenderer[2];
     Bike player;
-    Camera roadCamera, leftMirror, rightMirror;
     Transform courseRoot, sky;
     RashHudGraphics hud;
     bool? hasHud;
@@ -58,7 +56,6 @@ public sealed class RashOriginalArt : MonoBehaviour
 
     public void SetCamera(Camera camera)
     {
-        roadCamera = camera;
         if (!camera || sky) return;
         // The sky hangs just inside the far plane as two side-by-side tiles that scroll.
         sky = new GameObject("Original sky").transform;
@@ -76,7 +73,6 @@ public sealed class RashOriginalArt : MonoBehaviour
     /// <summary>The mirrors only show in the cockpit, so without it their cameras are off.</summary>
     public void SetMirrorCameras(Camera left, Camera right)
     {
-        leftMirror = left; rightMirror = right;
         if (left) left.enabled = HasHud;
         if (right) right.enabled = HasHud;
     }
@@ -332,7 +328,6 @@ public sealed class RashOriginalArt : MonoBehaviour
     {
         Bike b = Find(bike);
         if (b == null) return;
-        b.weapon = weapon;
         Sprite sprite = null;
         if (weapon != RashWeapon.None && !weaponSprites.TryGetValue(weapon, out sprite))
         {

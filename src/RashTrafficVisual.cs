@@ -19,7 +19,6 @@ public sealed class RashTrafficVisual : MonoBehaviour
     int type = -1, track = -1, paint = -1;
     Texture2D source, painted;
     readonly Sprite[] views = new Sprite[3];
-    public bool HasArt => source;
     public void Initialize(Renderer[] cubes)
     {
         image = GetComponent<SpriteRenderer>();

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-    public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-    public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2 }
+    public enum LightType { Directional = 1, Point = 2 }
+    public enum FogMode { Linear = 1, ExponentialSquared = 3 }
+    public enum PrimitiveType { Cube = 3 }
+    public enum RenderMode { ScreenSpaceOverlay = 0 }
 
     public sealed class Camera : Behaviour
     {
@@ -99,22 +99,10 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material shared;
-        bool instanced;
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
-        public Material sharedMaterial { get => shared; set { shared = value; instanced = false; } }
+        public Material sharedMaterial { get => shared; set => shared = value; }
         public Material[] sharedMaterials => shared ? new[] { shared } : new Material[0];
-        /// <summary>The first read gives this renderer its own copy of the shared material, as in Unity.</summary>
-        public Material material
-        {
-            get
-            {
-                if (!instanced && shared) shared = new Material(shared) { name = shared.name + " (Instance)" };
-                instanced = true;
-                return shared;
-            }
-            set { shared = value; instanced = true; }
-        }
     }
 
     public class MeshRenderer : Renderer { }
@@ -131,10 +119,7 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled { get; set; } = true;
-    }
+    public class Collider : Component { }
     public class BoxCollider : Collider { }
 
     public sealed class Canvas : Behaviour

@@ -64,9 +64,7 @@ namespace UnityEngine
         {
             switch (t)
             {
-                case RuntimeInitializeLoadType.SubsystemRegistration: return 0;
                 case RuntimeInitializeLoadType.AfterAssembliesLoaded: return 1;
-                case RuntimeInitializeLoadType.BeforeSplashScreen: return 2;
                 case RuntimeInitializeLoadType.BeforeSceneLoad: return 3;
                 default: return 4;
             }

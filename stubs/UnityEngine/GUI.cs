@@ -2,8 +2,8 @@
 // nothing is drawn; the GUI state (colour, depth, groups) is kept and no button is ever clicked.
 namespace UnityEngine
 {
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal = 0, Bold = 1 }
+    public enum TextAnchor { MiddleCenter = 4 }
 
     public sealed class GUIStyleState
     {

@@ -57,18 +57,15 @@ namespace UnityEngine.InputSystem
 
     public class InputSettings
     {
-        public enum BackgroundBehavior { ResetAndDisableNonBackgroundDevices = 0, ResetAndDisableAllDevices = 1, IgnoreFocus = 2 }
+        public enum BackgroundBehavior { IgnoreFocus = 2 }
         public BackgroundBehavior backgroundBehavior { get; set; }
     }
 
     public struct InputDeviceDescription
     {
         public string interfaceName { get; set; }
-        public string deviceClass { get; set; }
         public string manufacturer { get; set; }
         public string product { get; set; }
-        public string serial { get; set; }
-        public string version { get; set; }
         public string capabilities { get; set; }
     }
 
@@ -159,7 +156,7 @@ namespace UnityEngine.InputSystem
         readonly Dictionary<KeyCode, KeyControl> keys = new Dictionary<KeyCode, KeyControl>();
         public AnyKeyControl anyKey { get; }
 
-        internal Keyboard() : base("Keyboard", "Keyboard", new InputDeviceDescription { deviceClass = "Keyboard" })
+        internal Keyboard() : base("Keyboard", "Keyboard", default(InputDeviceDescription))
         {
             anyKey = Add(new AnyKeyControl(), "anyKey", null, null, true);
             foreach (KeyCode k in Enum.GetValues(typeof(KeyCode)))
@@ -194,7 +191,7 @@ namespace UnityEngine.InputSystem
         public ButtonControl rightButton { get; }
         /// <summary>Always zero: the stand-in has no wheel.</summary>
         public Vector2Control scroll { get; }
-        internal Mouse() : base("Mouse", "Mouse", new InputDeviceDescription { deviceClass = "Mouse" })
+        internal Mouse() : base("Mouse", "Mouse", default(InputDeviceDescription))
         {
             leftButton = Add(new ButtonControl { key = KeyCode.Mouse0 }, "leftButton");
             rightButton = Add(new ButtonControl { key = KeyCode.Mouse1 }, "rightButton");
@@ -217,10 +214,8 @@ namespace UnityEngine.InputSystem
         public ButtonControl rightTrigger { get; }
         public ButtonControl startButton { get; }
         public ButtonControl selectButton { get; }
-        public ButtonControl leftStickButton { get; }
         public ButtonControl rightStickButton { get; }
         public StickControl leftStick { get; }
-        public StickControl rightStick { get; }
         /// <summary>Stand-in read-back: the motor speeds last sent (not Unity API).</summary>
         public float MotorLow { get; private set; }
         public float MotorHigh { get; private set; }
@@ -238,10 +233,10 @@ namespace UnityEngine.InputSystem
             rightTrigger = Add(new ButtonControl(), "rightTrigger");
             startButton = Add(new ButtonControl(), "start", null, "startButton");
             selectButton = Add(new ButtonControl(), "select", null, "selectButton");
-            leftStickButton = Add(new ButtonControl(), "leftStickPress", null, "leftStickButton");
+            Add(new ButtonControl(), "leftStickPress", null, "leftStickButton");
             rightStickButton = Add(new ButtonControl(), "rightStickPress", null, "rightStickButton");
             leftStick = Add2D(new StickControl(), "leftStick", true);
-            rightStick = Add2D(new StickControl(), "rightStick", true);
+            Add2D(new StickControl(), "rightStick", true);
         }
 
         public virtual void SetMotorSpeeds(float lowFrequency, float highFrequency) { MotorLow = lowFrequency; MotorHigh = highFrequency; }
@@ -251,19 +246,16 @@ namespace UnityEngine.InputSystem
     /// <summary>A generic HID joystick: trigger, button2..button8, a stick and a hat.</summary>
     public class Joystick : InputDevice
     {
-        public ButtonControl trigger { get; }
-        public StickControl stick { get; }
-        public DpadControl hatswitch { get; }
         internal Joystick() : base("HID::Generic USB Joystick", "Generic USB Joystick", new InputDeviceDescription
         {
             interfaceName = "HID", manufacturer = "Generic", product = "USB Joystick",
             capabilities = "{\"vendorId\":121,\"productId\":6,\"usage\":4,\"usagePage\":1,\"inputReportSize\":8,\"outputReportSize\":0,\"featureReportSize\":0}"
         })
         {
-            trigger = Add(new ButtonControl(), "trigger");
+            Add(new ButtonControl(), "trigger");
             for (int i = 2; i <= 8; i++) Add(new ButtonControl(), "button" + i);
-            stick = Add2D(new StickControl(), "stick", true);
-            hatswitch = Add2D(new DpadControl(), "hat", false);
+            Add2D(new StickControl(), "stick", true);
+            Add2D(new DpadControl(), "hat", false);
         }
     }
 
@@ -281,7 +273,6 @@ namespace UnityEngine.InputSystem.Controls
         public bool isPressed => down;
         public bool wasPressedThisFrame => down && !was;
         public bool wasReleasedThisFrame => !down && was;
-        public float ReadValue() => down ? 1f : 0f;
         public float ReadValueFromEvent(InputEventPtr inputEvent) => inputEvent.pressed != null && inputEvent.pressed.Contains(this) ? 1f : 0f;
         internal bool Set(bool value) { was = down; down = value; return was != down; }
     }
@@ -303,21 +294,8 @@ namespace UnityEngine.InputSystem.Controls
         }
     }
 
-    public class StickControl : Vector2Control
-    {
-        public ButtonControl up => upButton;
-        public ButtonControl down => downButton;
-        public ButtonControl left => leftButton;
-        public ButtonControl right => rightButton;
-    }
-
-    public class DpadControl : Vector2Control
-    {
-        public ButtonControl up => upButton;
-        public ButtonControl down => downButton;
-        public ButtonControl left => leftButton;
-        public ButtonControl right => rightButton;
-    }
+    public class StickControl : Vector2Control { }
+    public class DpadControl : Vector2Control { }
 }
 
 namespace UnityEngine.InputSystem.LowLevel

@@ -5,24 +5,21 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Rendering
 {
-    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
+    public enum IndexFormat { UInt32 = 1 }
 }
 
 namespace UnityEngine
 {
     public sealed class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0], norms = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
         Vector2[] uvs = new Vector2[0];
-        Color[] cols = new Color[0];
         int[] tris = new int[0];
 
         public Rendering.IndexFormat indexFormat { get; set; }
         // Arrays are copied in and out, as Unity does.
         public Vector3[] vertices { get => (Vector3[])verts.Clone(); set => verts = Copy(value); }
-        public Vector3[] normals { get => (Vector3[])norms.Clone(); set => norms = Copy(value); }
         public Vector2[] uv { get => (Vector2[])uvs.Clone(); set => uvs = Copy(value); }
-        public Color[] colors { get => (Color[])cols.Clone(); set => cols = Copy(value); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = Copy(value); }
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
@@ -32,20 +29,8 @@ namespace UnityEngine
             if (submesh != 0) throw new ArgumentOutOfRangeException(nameof(submesh), "Failed setting triangles. Submesh index is out of bounds.");
             tris = triangles.ToArray();
         }
-        /// <summary>Area-weighted face normals summed per vertex.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[verts.Length];
-            for (int i = 0; i + 2 < tris.Length; i += 3)
-            {
-                int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-                Vector3 face = Vector3.Cross(verts[b] - verts[a], verts[c] - verts[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            norms = n;
-        }
-        // Bounds only serve culling, and nothing is rendered here.
+        // Normals only serve lighting and bounds culling, and nothing is rendered here.
+        public void RecalculateNormals() { }
         public void RecalculateBounds() { }
     }
 

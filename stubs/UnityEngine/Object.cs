@@ -5,15 +5,13 @@ namespace UnityEngine
     [System.Flags]
     public enum HideFlags
     {
-        None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-        DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+        HideAndDontSave = 61
     }
 
     public class Object
     {
         string objectName = "";
         internal bool destroyed;
-        public Object() { }
 
         public string name
         {

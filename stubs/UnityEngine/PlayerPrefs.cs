@@ -1,5 +1,5 @@
 // Stands in for the Unity engine, written for this game: PlayerPrefs kept in "PlayerPrefs.prefs" in the
-// working folder, one key a line: type letter (i, f, s), key and value, tab-separated and escaped.
+// working folder, one key a line: type letter (i, s), key and value, tab-separated and escaped.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,10 +16,8 @@ namespace UnityEngine
         static PlayerPrefs() { Reload(); }
 
         public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetFloat(string key, float value) => values[key] = value;
         public static void SetString(string key, string value) => values[key] = value ?? "";
         public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) => values.Remove(key);
@@ -29,9 +27,8 @@ namespace UnityEngine
             var sb = new StringBuilder();
             foreach (var pair in values)
             {
-                string kind = pair.Value is int ? "i" : pair.Value is float ? "f" : "s";
-                string text = pair.Value is float f ? f.ToString("R", CultureInfo.InvariantCulture)
-                    : Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
+                string kind = pair.Value is int ? "i" : "s";
+                string text = Convert.ToString(pair.Value, CultureInfo.InvariantCulture);
                 sb.Append(kind).Append('\t').Append(Escape(pair.Key)).Append('\t').Append(Escape(text)).Append('\n');
             }
             File.WriteAllText(FilePath, sb.ToString(), new UTF8Encoding(false));
@@ -49,7 +46,6 @@ namespace UnityEngine
                 string key = Unescape(parts[1]), text = Unescape(parts[2]);
                 var inv = CultureInfo.InvariantCulture;
                 if (parts[0] == "i" && int.TryParse(text, NumberStyles.Integer, inv, out int i)) values[key] = i;
-                else if (parts[0] == "f" && float.TryParse(text, NumberStyles.Float, inv, out float f)) values[key] = f;
                 else if (parts[0] == "s") values[key] = text;
             }
         }

@@ -17,16 +17,6 @@ namespace UnityEngine
             l.w * r.y + l.y * r.w + l.z * r.x - l.x * r.z,
             l.w * r.z + l.z * r.w + l.x * r.y - l.y * r.x,
             l.w * r.w - l.x * r.x - l.y * r.y - l.z * r.z);
-        public static Vector3 operator *(Quaternion q, Vector3 p)
-        {
-            float x2 = q.x * 2f, y2 = q.y * 2f, z2 = q.z * 2f;
-            float xx = q.x * x2, yy = q.y * y2, zz = q.z * z2, xy = q.x * y2, xz = q.x * z2, yz = q.y * z2;
-            float wx = q.w * x2, wy = q.w * y2, wz = q.w * z2;
-            return new Vector3(
-                (1f - (yy + zz)) * p.x + (xy - wz) * p.y + (xz + wy) * p.z,
-                (xy + wz) * p.x + (1f - (xx + zz)) * p.y + (yz - wx) * p.z,
-                (xz - wy) * p.x + (yz + wx) * p.y + (1f - (xx + yy)) * p.z);
-        }
         public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
         public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
@@ -105,11 +95,6 @@ namespace UnityEngine
                 q = new Quaternion((m02 + m20) / s, (m12 + m21) / s, 0.25f * s, (m10 - m01) / s);
             }
             return q.normalized;
-        }
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = Dot(q, q);
-            return n > 0f ? new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n) : identity;
         }
         public Quaternion normalized
         {

@@ -16,9 +16,9 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly string[] TextExtensions = { ".json", ".txt", ".bytes", ".csv", ".xml", ".html", ".htm", ".yaml", ".fnt" };
-        static readonly string[] ImageExtensions = { ".png", ".jpg", ".jpeg", ".bmp", ".tga" };
-        static readonly string[] AudioExtensions = { ".wav", ".ogg" };
+        static readonly string[] TextExtensions = { ".json", ".txt" };
+        static readonly string[] ImageExtensions = { ".png" };
+        static readonly string[] AudioExtensions = { ".wav" };
         static Dictionary<string, List<string>> index;
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
 
