@@ -65,8 +65,9 @@ public sealed class RashPolice
         float target = 0;
         if (Chasing)
         {
-            // Catch up, then hold alongside; a halted player is approached to a stop.
-            target = Mathf.Clamp((playerHalted ? 0 : playerSpeed) + gap * (playerHalted ? 1.5f : .6f), 0, topSpeed);
+            // Catch up, then hold alongside. A halted player is approached to a stop within the
+            // rider's 16 units/s² braking, rolling back at walking pace after running past.
+            target = playerHalted ? Mathf.Clamp(Mathf.Sign(gap) * Mathf.Sqrt(Mathf.Abs(gap) * 24), -4, topSpeed) : Mathf.Clamp(playerSpeed + gap * .6f, 0, topSpeed);
             r.TargetLane = race.PlayerLane + (r.Lane >= race.PlayerLane ? 1.8f : -1.8f);
             if (r.avoidTime > 0) r.TargetLane = r.avoidLane;
             else

@@ -42,6 +42,8 @@ public sealed class RashPoliceVehicles
     public void Step(float dt, RashRaceState race, float playerSpeed, float playerMaxSpeed)
     {
         Car.PreviousDistance = Car.Distance; Car.Respawned = false;
+        // A car still chasing when the helicopter's point is reached hands over to it.
+        if (Active && Type == Kind.Car && race.PlayerDistance >= helicopterAt) Active = false;
         if (!Active)
         {
             if (race.State != RashRaceState.Phase.Running) return;
