@@ -12,7 +12,6 @@ public sealed class RashTireSmoke : MonoBehaviour
     const float Interval = .05f, Life = .6f;
     readonly Puff[] puffs = new Puff[Count];
     Transform root;
-    Texture2D generated;
     Sprite sprite;
     float emitTimer;
     int next;
@@ -21,18 +20,6 @@ public sealed class RashTireSmoke : MonoBehaviour
         if (root) return;
         root = new GameObject("Tire smoke").transform;
         Texture2D texture = Resources.Load<Texture2D>("RoadRash3/Effects/smoke");
-        if (!texture)
-        {
-            // Without art, a soft 8x8 grey disc.
-            texture = generated = new Texture2D(8, 8, TextureFormat.RGBA32, false) { name = "Tire smoke puff", filterMode = FilterMode.Point };
-            Color32[] pixels = new Color32[64];
-            for (int y = 0; y < 8; y++) for (int x = 0; x < 8; x++)
-            {
-                float d = new Vector2(x - 3.5f, y - 3.5f).magnitude;
-                pixels[y * 8 + x] = d < 3.6f ? new Color32(219, 219, 219, (byte)(d < 2.5f ? 220 : 120)) : new Color32(0, 0, 0, 0);
-            }
-            texture.SetPixels32(pixels); texture.Apply(false);
-        }
         // A puff starts about 0.8 units across.
         sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f), texture.width / .8f);
         for (int i = 0; i < Count; i++)
@@ -91,6 +78,5 @@ public sealed class RashTireSmoke : MonoBehaviour
     {
         if (root) Destroy(root.gameObject);
         if (sprite) Destroy(sprite);
-        if (generated) Destroy(generated);
     }
 }

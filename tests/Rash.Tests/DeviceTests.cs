@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Reflection;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -65,7 +66,15 @@ public class DeviceTests
     public void DisplayFilterCyclesAndWindowModeToggles()
     {
         Game.Boot();
-        Game.Run("10", "F4", "1", "F4", "1");
+        Game.Run("10");
+        var filter = Game.Get<RashDisplayFilter>("displayFilter");
+        Assert.True(filter.Available);
+        // The mode the drawn frame's material carries.
+        var properties = (Dictionary<string, object>)typeof(Material).GetField("properties", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(filter.Material);
+        Game.Run("F4", "1");
+        Assert.Equal(1f, properties["_Mode"]);
+        Game.Run("F4", "1");
+        Assert.Equal(2f, properties["_Mode"]);
         Assert.Equal(new[] { "RASH_DISPLAY_FILTER: CRT FILTER", "RASH_DISPLAY_FILTER: INTERLACED" }, Game.Log.Where(l => l.StartsWith("RASH_DISPLAY_FILTER")));
         Assert.Equal(2, PlayerPrefs.GetInt("RASH_DISPLAY_FILTER_V1", 0));
         Game.Run("F6", "1");
