@@ -12,8 +12,8 @@ public sealed class RashOilCans
         public float Distance, Lane, Height, Age;
         public bool Landed;
         public readonly RashRoadObstacle Slick = new RashRoadObstacle { Effect = RashRoadObstacle.EffectKind.Slippery, Radius = 1.25f, Name = "OIL SLICK" };
-        internal int owner;
-        internal float forward, sideways, rise;
+        public int owner;
+        public float forward, sideways, rise;
     }
 
     const int MaxCans = 8;

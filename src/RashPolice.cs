@@ -27,7 +27,7 @@ public sealed class RashPolice
     /// <summary>Higher levels ride faster and carry a cattle prod from level 3.</summary>
     public void SetStageLevel(int level)
     {
-        this.level = Mathf.Clamp(level, 1, 5);
+        this.level = level;
         topSpeed = 60 + 2 * this.level;
     }
 
@@ -35,7 +35,7 @@ public sealed class RashPolice
     {
         Active = Chasing = false;
         nextPatrol = 0; bustTime = 0;
-        Rider.Restart(patrol.Length > 0 ? patrol[0] : 18, Shoulder);
+        Rider.Restart(patrol[0], Shoulder);
         Rider.Weapon = level >= 3 ? RashWeapon.CattleProd : RashWeapon.Club;
     }
 
@@ -80,10 +80,10 @@ public sealed class RashPolice
         r.Ride(dt, target, RashCourse.Curvature(r.Distance));
         if (!Chasing) return;
         // Swings at a player within reach; the blow lands if the player is still in reach.
-        if (r.AdvanceSwing(dt) && Mathf.Abs(race.PlayerDistance - r.Distance) < 5.5f && Mathf.Abs(race.PlayerLane - r.Lane) < 3.4f && Random.value < .55f + .08f * level)
+        if (r.AdvanceSwing(dt) && Mathf.Abs(race.PlayerDistance - r.Distance) < 5.5f && Mathf.Abs(race.PlayerLane - r.Lane) < 3.4f && UnityEngine.Random.value < .55f + .08f * level)
             race.HitPlayer(race.Rivals.Length, r.Name, r.Weapon, RashCombat.Damage(r.Weapon) * race.Strength);
         if (race.PlayerDown == 0 && r.AttackWindup == 0 && r.attackCooldown == 0 && r.Stun == 0 && r.Reaction == 0 && Mathf.Abs(gap) < 4.2f && Mathf.Abs(dx) < 3)
-            r.StartSwing(-1, Random.Range(1f, 2.5f) * (1.5f - .1f * level));
+            r.StartSwing(-1, UnityEngine.Random.Range(1f, 2.5f) * (1.5f - .1f * level));
         bustTime = playerHalted && Mathf.Abs(gap) < 6 && Mathf.Abs(dx) < 4 ? bustTime + dt : 0;
         if (bustTime >= 1.5f) race.EndRace("BUSTED");
     }

@@ -30,16 +30,16 @@ public sealed class RashRaceState
         public Recovery RecoveryState;
         public Vector2 FootPosition, BikePosition;
         public readonly RashHazardMotion Hazards = new RashHazardMotion();
-        internal float cruise, preferredLane, laneTimer, attackCooldown, avoidLane, avoidTime, flightTime, dazedTime;
-        internal int swingTarget;
-        internal bool launch;
-        internal RashWeapon swingWeapon;
+        public float cruise, preferredLane, laneTimer, attackCooldown, avoidLane, avoidTime, flightTime, dazedTime;
+        public int swingTarget;
+        public bool launch;
+        public RashWeapon swingWeapon;
         Vector2 flightFrom, flightTo;
 
         public Rival() { Hazards.Reset(); }
 
         /// <summary>Puts the rider up on the bike at this spot, standing still.</summary>
-        internal void Restart(float distance, float lane)
+        public void Restart(float distance, float lane)
         {
             Distance = distance; Lane = TargetLane = preferredLane = avoidLane = lane;
             FootPosition = BikePosition = new Vector2(lane, distance);
@@ -49,7 +49,7 @@ public sealed class RashRaceState
             StunWeapon = RashWeapon.None; RecoveryState = Recovery.None; Hazards.Reset();
         }
 
-        internal void Tick(float dt)
+        public void Tick(float dt)
         {
             Stun = Mathf.Max(0, Stun - dt); Reaction = Mathf.Max(0, Reaction - dt); HitCooldown = Mathf.Max(0, HitCooldown - dt);
             CrashGrace = Mathf.Max(0, CrashGrace - dt); KickSlideTime = Mathf.Max(0, KickSlideTime - dt);
@@ -61,7 +61,7 @@ public sealed class RashRaceState
         /// Moves a rider who is up: speed toward targetSpeed, steering toward TargetLane against the
         /// curve drift and any slip (none while stunned), slowed off the asphalt.
         /// </summary>
-        internal void Ride(float dt, float targetSpeed, float curvature)
+        public void Ride(float dt, float targetSpeed, float curvature)
         {
             Speed = Mathf.MoveTowards(Speed, targetSpeed, (targetSpeed > Speed ? 10f : 16f) * dt);
             float lane = Lane + Hazards.Step(dt, Speed);
@@ -82,7 +82,7 @@ public sealed class RashRaceState
         /// Knocks the rider off at the given spot. The bike stays there; the body flies by the
         /// flight offset, or with no flight hops a short way toward side.
         /// </summary>
-        internal void Fall(float distance, float lane, RashCrashFlight flight, float side)
+        public void Fall(float distance, float lane, RashCrashFlight flight, float side)
         {
             Vector2 offset = flight != null ? flight.Offset : new Vector2(side * 1.4f, Mathf.Min(Speed * .08f, 3f));
             float height = flight != null ? flight.Height : .6f;
@@ -102,7 +102,7 @@ public sealed class RashRaceState
         /// Plays out a fall. The body runs back to the bike along walk (or straight at it when walk
         /// is idle, at half pace) and remounts there; a terminal fall stays lying. True on remount.
         /// </summary>
-        internal bool StepDown(float dt, Vector2 walk, bool terminal)
+        public bool StepDown(float dt, Vector2 walk, bool terminal)
         {
             Down += dt; RecoveryPhaseTime += dt;
             if (RecoveryState == Recovery.Thrown)
@@ -132,7 +132,7 @@ public sealed class RashRaceState
             return false;
         }
 
-        internal void StartSwing(int target, float rest)
+        public void StartSwing(int target, float rest)
         {
             AttackStarted = true; swingTarget = target; swingWeapon = Weapon;
             AttackWindup = Weapon == RashWeapon.None ? .24f : RashCombat.WeaponImpactTime;
@@ -142,7 +142,7 @@ public sealed class RashRaceState
         }
 
         /// <summary>True on the step a blow lands (oil cans are thrown by the driver instead).</summary>
-        internal bool AdvanceSwing(float dt)
+        public bool AdvanceSwing(float dt)
         {
             if (AttackWindup <= 0) return false;
             if (Reaction > 0 || Stun > 0) { AttackWindup = 0; return false; }
@@ -164,7 +164,7 @@ public sealed class RashRaceState
     public Phase State { get; private set; }
     public float Countdown { get; private set; }
     public float PlayerDistance { get; private set; }
-    public float PlayerLane { get; internal set; }
+    public float PlayerLane { get; set; }
     public float PlayerDown => player.Down;
     public float PlayerStun => player.Stun;
     public RashWeapon PlayerStunWeapon => player.StunWeapon;
@@ -192,11 +192,11 @@ public sealed class RashRaceState
     public bool AdviserProvoked { get; private set; }
     public int BumpEventVersion { get; private set; }
     public int WeaponEventVersion { get; private set; }
-    public RashLifetimeStats LifetimeStats { internal get; set; }
-    public float BikeCrashDamageScale { internal get; set; } = 1;
-    internal int Level { get; private set; } = 1;
+    public RashLifetimeStats LifetimeStats { get; set; }
+    public float BikeCrashDamageScale { private get; set; } = 1;
+    public int Level { get; private set; } = 1;
     /// <summary>Damage rivals deal grows with the level: 0.7 at level 1 to 1.1 at level 5.</summary>
-    internal float Strength => .6f + .1f * Level;
+    public float Strength => .6f + .1f * Level;
 
     public RashRaceState(float finishDistance, RashInventory inventory)
     {
@@ -214,7 +214,7 @@ public sealed class RashRaceState
     /// </summary>
     public void SetStageLevel(int level)
     {
-        Level = Mathf.Clamp(level, 1, 5);
+        Level = level;
         State = Phase.Ready; Countdown = 3; Elapsed = 0;
         PlayerAttacker = -1; PlayerAttackerName = ""; PlayerHitWeapon = RashWeapon.None; PlayerHealthBeforeHit = PlayerLastDamage = 0;
         GameOverReason = ""; AdviserProvoked = false; BumpEventVersion = WeaponEventVersion = 0;
@@ -367,7 +367,7 @@ public sealed class RashRaceState
     /// A blow on a rider: health, hit reaction toward side, a short hit cooldown, a stun for the
     /// mace and cattle prod, a sideways slide for a kick, and a fall at zero health.
     /// </summary>
-    internal static void Strike(Rival r, float damage, RashWeapon weapon, float side, bool kick)
+    public static void Strike(Rival r, float damage, RashWeapon weapon, float side, bool kick)
     {
         // Less than half a point left counts as none.
         r.Health = r.Health - damage < .5f ? 0 : r.Health - damage;
@@ -383,7 +383,7 @@ public sealed class RashRaceState
     /// Reports a blow on the player (attacker is the rival index, or Rivals.Length for the police).
     /// At zero health the player is knocked down in the same step.
     /// </summary>
-    internal void HitPlayer(int attacker, string name, RashWeapon weapon, float damage)
+    public void HitPlayer(int attacker, string name, RashWeapon weapon, float damage)
     {
         if (State != Phase.Running || player.Down > 0) return;
         PlayerAttacker = attacker; PlayerAttackerName = name; PlayerHitWeapon = weapon;
@@ -397,7 +397,7 @@ public sealed class RashRaceState
     }
 
     /// <summary>Ends a running race: "BUSTED" for an arrest, anything else is a wreck.</summary>
-    internal void EndRace(string reason)
+    public void EndRace(string reason)
     {
         if (State != Phase.Running) return;
         State = Phase.GameOver; GameOverReason = reason;
@@ -407,7 +407,7 @@ public sealed class RashRaceState
     }
 
     /// <summary>Counts a bump with the player, at most one per 0.3 s.</summary>
-    internal void Bump()
+    public void Bump()
     {
         if (bumpCooldown > 0) return;
         BumpEventVersion++; bumpCooldown = .3f;

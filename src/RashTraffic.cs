@@ -90,7 +90,7 @@ public sealed class RashTraffic
     /// Rivals that would reach this car within 0.6 s plus 0.15 s per level pick a lane beside it;
     /// slower reactions on early levels let some of them hit it.
     /// </summary>
-    internal static void Avoid(RashRaceState race, Car car)
+    public static void Avoid(RashRaceState race, Car car)
     {
         float look = .6f + .15f * race.Level;
         foreach (var r in race.Rivals)
