@@ -99,9 +99,9 @@ public sealed class RashCampaignProgress
     /// </summary>
     public void Restore(int[] saved, int adviserGrudge, int completedScenes)
     {
-        for (int i = 0; i < Levels; i++) qualified[i] = saved != null && i < saved.Length ? saved[i] & 127 : 0;
-        AdviserGrudge = Mathf.Clamp(adviserGrudge, 0, 3);
-        CompletedScenes = completedScenes & (1 << Levels) - 1;
+        for (int i = 0; i < Levels; i++) qualified[i] = saved != null && i < saved.Length ? saved[i] : 0;
+        AdviserGrudge = adviserGrudge;
+        CompletedScenes = completedScenes;
         Version++;
     }
     public int[] Export() => (int[])qualified.Clone();

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Per-level campaign rules: the countries on the level's route, the police rider's name and the
-/// 14 riders generated for the level. Levels outside 1..5 are clamped.
+/// 14 riders generated for the level.
 /// </summary>
 public static class RashCampaignRules
 {
@@ -32,7 +32,7 @@ public static class RashCampaignRules
 
     public static Rules Get(int level)
     {
-        int i = Mathf.Clamp(level, 1, 5) - 1;
+        int i = level - 1;
         if (cache[i] != null) return cache[i];
         var riders = new Rider[RashCombat.Names.Length];
         for (int k = 0; k < riders.Length; k++) riders[k] = new Rider { name = RashCombat.Names[(k + RosterTurn[i]) % riders.Length] };

@@ -52,24 +52,15 @@ public sealed class RashHaptics
     public void Release()
     {
         pulses.Clear();
-        if (pad != null && pad.added)
-        {
-            try { pad.ResetHaptics(); }
-            catch (System.InvalidOperationException) { }
-        }
+        if (pad != null && pad.added) pad.ResetHaptics();
         pad = null;
         dualSense.Forget();
         sentLow = sentHigh = 0; sentColor = Color.clear; resend = true;
     }
     bool Send(float low, float high, Color color)
     {
-        try
-        {
-            if (pad is DualSenseGamepadHID ps) return dualSense.Send(ps, low, high, color);
-            pad.SetMotorSpeeds(low, high);
-            return true;
-        }
-        // A pad unplugged in the middle of a call.
-        catch (System.InvalidOperationException) { return false; }
+        if (pad is DualSenseGamepadHID ps) return dualSense.Send(ps, low, high, color);
+        pad.SetMotorSpeeds(low, high);
+        return true;
     }
 }

@@ -16,19 +16,16 @@ public sealed class RashTrafficHorns
     readonly Dictionary<object, float> quietUntil = new Dictionary<object, float>();
     public RashTrafficHorns(float honkChance)
     {
-        chance = Mathf.Clamp01(honkChance);
+        chance = honkChance;
     }
     /// <summary>play receives the honking car's distance and lane.</summary>
     public void Step(RashRaceState race, RashTraffic traffic, RashCrossTraffic crossTraffic, Action<float, float> play)
     {
-        if (race == null || play == null) return;
         float z = race.PlayerDistance, lane = race.PlayerLane, now = race.Elapsed;
-        if (traffic != null)
-            foreach (RashTraffic.Car car in traffic.Cars)
-                Check(car, car.Distance, car.Lane, Mathf.Abs(car.Distance - z) < 14f && Mathf.Abs(car.Lane - lane) < 3.5f, now, play);
-        if (crossTraffic != null)
-            foreach (RashCrossTraffic.Car car in crossTraffic.Cars)
-                Check(car, car.Distance, car.Lane, car.Active && !car.Wrecked && Mathf.Abs(car.Distance - z) < 30f && Mathf.Abs(car.Lane - lane) < 14f, now, play);
+        foreach (RashTraffic.Car car in traffic.Cars)
+            Check(car, car.Distance, car.Lane, Mathf.Abs(car.Distance - z) < 14f && Mathf.Abs(car.Lane - lane) < 3.5f, now, play);
+        foreach (RashCrossTraffic.Car car in crossTraffic.Cars)
+            Check(car, car.Distance, car.Lane, car.Active && !car.Wrecked && Mathf.Abs(car.Distance - z) < 30f && Mathf.Abs(car.Lane - lane) < 14f, now, play);
     }
     void Check(object car, float distance, float lane, bool close, float now, Action<float, float> play)
     {
