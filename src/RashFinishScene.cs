@@ -19,7 +19,7 @@ public sealed class RashFinishScene : MonoBehaviour
     string drawn;
     public Outcome Category { get; private set; }
     public int FrameCount => frames.Count;
-    public float Length => frames.Count == 0 ? 0 : Mathf.Min(frames.Count / FrameRate + Hold, MaxLength);
+    float Length => frames.Count == 0 ? 0 : Mathf.Min(frames.Count / FrameRate + Hold, MaxLength);
     public bool Complete => time >= Length;
     /// <summary>A variant of 0 or more picks the folder &lt;outcome&gt;_&lt;variant&gt;; -1 the plain one.</summary>
     public void Begin(Outcome outcome, int variant)

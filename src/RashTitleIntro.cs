@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public sealed class RashTitleIntro : MonoBehaviour
 {
-    public const int TitleFrame = 72;
+    const int TitleFrame = 72;
     const float FrameRate = 12f;
     float time;
     int index = -1;

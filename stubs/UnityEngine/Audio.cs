@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        int samples, frequency;
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
 
         /// <summary>A clip from WAV bytes; null for anything else.</summary>
@@ -25,7 +23,7 @@ namespace UnityEngine
                     string id = Tag(b, p); int size = BitConverter.ToInt32(b, p + 4), body = p + 8;
                     if (id == "fmt " && size >= 16)
                     {
-                        clip.channels = BitConverter.ToUInt16(b, body + 2); clip.frequency = BitConverter.ToInt32(b, body + 4);
+                        clip.frequency = BitConverter.ToInt32(b, body + 4);
                         blockAlign = BitConverter.ToUInt16(b, body + 12);
                     }
                     else if (id == "data" && blockAlign > 0 && clip.frequency > 0)

@@ -133,13 +133,8 @@ namespace UnityEngine
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>Pivot in pixels from the rect's bottom-left corner.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
-        /// <summary>pivot is given as a fraction of the rect. Like Unity, a missing texture or a rect
-        /// outside it gives null.</summary>
+        /// <summary>Like Unity, a missing texture or a rect outside it gives null.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (!texture || rect.x < 0 || rect.y < 0 || rect.xMax > texture.width || rect.yMax > texture.height || pixelsPerUnit <= 0f)
@@ -147,11 +142,7 @@ namespace UnityEngine
                 Debug.LogError("Could not create a Sprite: invalid texture, rect or pixels per unit.");
                 return null;
             }
-            return new Sprite
-            {
-                texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height)
-            };
+            return new Sprite { texture = texture };
         }
     }
 }

@@ -32,12 +32,12 @@ namespace UnityEngine
         public Vector3 forward => Rotate(rotation, new Vector3(0, 0, 1));
         public Vector3 right => Rotate(rotation, new Vector3(1, 0, 0));
 
-        public Vector3 TransformPoint(Vector3 point)
+        Vector3 TransformPoint(Vector3 point)
         {
             var p = localPos + Rotate(localRot, Vector3.Scale(localScl, point));
             return parentTransform == null ? p : parentTransform.TransformPoint(p);
         }
-        public Vector3 InverseTransformPoint(Vector3 point)
+        Vector3 InverseTransformPoint(Vector3 point)
         {
             if (parentTransform != null) point = parentTransform.InverseTransformPoint(point);
             var p = Rotate(Inverse(localRot), point - localPos);
