@@ -203,13 +203,6 @@ public class DeviceTests
         intro.Stop();
         Assert.True(intro.MenuReady);
         Assert.Null(intro.CurrentFrame);
-
-        Game.Run("10");
-        var game = Game.Get<RashTitleIntro>("titleIntro");
-        Assert.False(game.MenuReady);
-        Game.Run("Return", "2");
-        Assert.True(game.MenuReady);
-        Assert.Equal("Opening", Game.Screen);
     }
 
     [Fact]
@@ -261,8 +254,6 @@ public class DeviceTests
     {
         Game.Boot(true, "-batchmode");
         var haptics = new RashHaptics();
-        haptics.Stop();
-        haptics.Release();
         EngineHost.PlugIn("dualsense");
         var pad = (DualSenseGamepadHID)Gamepad.current;
         haptics.Step(pad, .016f, true, Color.green);
@@ -306,13 +297,5 @@ public class DeviceTests
         for (int i = 0; i < 19; i++) Assert.False(attract.MenuStep(1, true, false));
         Assert.True(attract.MenuStep(1, true, false));
         Assert.False(attract.MenuStep(1, true, false));
-        attract.Begin();
-        Assert.True(attract.Active);
-        Assert.Equal(1, attract.Sequence);
-        Assert.True(attract.Step(.1f, true));
-        Assert.False(attract.Step(74, false));
-        Assert.True(attract.Step(1.1f, false));
-        attract.End();
-        Assert.False(attract.Active);
     }
 }

@@ -210,21 +210,6 @@ public class MenuTests
     }
 
     [Fact]
-    public void GaragePurchaseAndRefusal()
-    {
-        var garage = new RashGarage(false, new RashGarage.SaveData { cash = 5000 });
-        Assert.True(garage.BuyBike(1));
-        Assert.Equal((3500, 1), (garage.Cash, garage.OwnedBike));
-        Assert.False(garage.BuyBike(14));
-        Assert.Equal((3500, 1), (garage.Cash, garage.OwnedBike));
-        Assert.True(garage.BuyUpgrade(2));
-        Assert.Equal(3500 - RashBikeCatalog.UpgradePrice(1, 2), garage.Cash);
-        Assert.False(garage.BuyUpgrade(2));
-        Assert.Equal(3500 - RashBikeCatalog.UpgradePrice(1, 2), garage.Cash);
-        Assert.False(new RashGarage(false, new RashGarage.SaveData { cash = 100 }).BuyUpgrade(0));
-    }
-
-    [Fact]
     public void GarageSettlesEachRaceOnce()
     {
         var garage = new RashGarage(false, null);

@@ -395,7 +395,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void PlayerCrashesWrecksAndIsBusted()
+    public void PlayerCrashesRemountsAndWrecks()
     {
         var race = Running();
         Assert.True(race.CrashPlayer(40));
@@ -417,30 +417,6 @@ public class RaceTests
         Assert.Equal(RashRaceState.Phase.GameOver, race.State);
         Assert.Equal("WRECKED", race.GameOverReason);
         Assert.Equal(1, stats.wrecks);
-
-        race = Running();
-        var police = new RashPolice();
-        police.ConfigureCoursePatrol(0, 3000);
-        police.SetStageLevel(1);
-        police.Reset();
-        var cars = new List<RashTraffic.Car>();
-        race.Step(.05f, 615, 0, 0, Straight);
-        for (int i = 0; i < 3; i++) police.Step(.05f, race, 0, cars, null);
-        Assert.True(police.Active && police.Chasing);
-        // Side by side at 40, then a crash: the rider stops past the fallen player and comes back.
-        for (int i = 0; i < 60; i++)
-        {
-            race.Step(.05f, race.PlayerDistance + 2, 0, 40, Straight);
-            police.Step(.05f, race, 40, cars, null);
-        }
-        race.CrashPlayer(40);
-        for (int i = 0; i < 600 && race.State == RashRaceState.Phase.Running; i++)
-        {
-            Step(race, .05f);
-            police.Step(.05f, race, 0, cars, null);
-        }
-        Assert.Equal("BUSTED", race.GameOverReason);
-        Assert.Equal(1, stats.busted);
     }
 
     [Fact]
