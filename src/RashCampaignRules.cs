@@ -1,5 +1,4 @@
 using System;
-using UnityEngine;
 
 /// <summary>
 /// Per-level campaign rules: the countries on the level's route, the police rider's name and the
