@@ -30,10 +30,11 @@ public sealed class RashRaceState
         public Recovery RecoveryState;
         public Vector2 FootPosition, BikePosition;
         public readonly RashHazardMotion Hazards = new RashHazardMotion();
-        public float cruise, preferredLane, laneTimer, attackCooldown, avoidLane, avoidTime, flightTime, dazedTime;
+        public float cruise, preferredLane, laneTimer, attackCooldown, avoidLane, avoidTime;
         public int swingTarget;
         public bool launch;
         public RashWeapon swingWeapon;
+        float flightTime, dazedTime;
         Vector2 flightFrom, flightTo;
 
         public Rival() { Hazards.Reset(); }

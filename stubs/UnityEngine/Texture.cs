@@ -132,8 +132,6 @@ namespace UnityEngine
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-
         /// <summary>Like Unity, a missing texture or a rect outside it gives null.</summary>
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
@@ -142,7 +140,7 @@ namespace UnityEngine
                 Debug.LogError("Could not create a Sprite: invalid texture, rect or pixels per unit.");
                 return null;
             }
-            return new Sprite { texture = texture };
+            return new Sprite();
         }
     }
 }
