@@ -53,7 +53,7 @@ public sealed class RashControllerInput
     public int SettingsVersion { get; private set; }
     public void RestoreDefaults()
     {
-        if (active != null) { PlayerPrefs.DeleteKey(ProfileKey(active)); profiles.Remove(active.deviceId); }
+        if (active != null) { PlayerPrefs.DeleteKey(ProfileKey(active)); profiles.Clear(); }
         SetScheme(RashControlScheme.Modern);
     }
     public bool CyclePressed => cycle;
@@ -214,7 +214,7 @@ public sealed class RashControllerInput
         if (phase < SetupSteps) { return; }
         // Saving switches the scheme to Custom and makes this device active and non-keyboard. The
         // consume flag keeps the final press from acting until the pad is neutral.
-        PlayerPrefs.SetString(ProfileKey(setupDevice), JsonUtility.ToJson(setup)); PlayerPrefs.Save(); profiles[setupDevice.deviceId] = setup; active = setupDevice; SetupActive = false; SetScheme(RashControlScheme.Custom); consume = true; previousDirections = Vector2.zero; KeyboardActive = false;
+        PlayerPrefs.SetString(ProfileKey(setupDevice), JsonUtility.ToJson(setup)); PlayerPrefs.Save(); profiles.Clear(); profiles[setupDevice.deviceId] = setup; active = setupDevice; SetupActive = false; SetScheme(RashControlScheme.Custom); consume = true; previousDirections = Vector2.zero; KeyboardActive = false;
     }
     static bool Candidate(InputDevice d) { if (!d.added || !d.enabled || d is Keyboard || d is Mouse || d is Pen || d is Touchscreen) { return false; } return d is Gamepad || d is Joystick || (d.description.interfaceName == "HID" && FindMovement(d) != null); }
     /// <summary>
@@ -237,7 +237,7 @@ public sealed class RashControllerInput
     static string ProfileKey(InputDevice d) { string text = d.description.interfaceName + "|" + d.description.manufacturer + "|" + d.description.product + "|" + d.description.capabilities; using (var sha = SHA256.Create()) { return "RASH_PAD_" + System.BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(text))).Replace("-", ""); } }
     /// <summary>
     /// A missing profile is cached as null as well, so PlayerPrefs is read at most once per
-    /// deviceId until RestoreDefaults or setup replaces the entry.
+    /// deviceId until RestoreDefaults or setup clears the cache.
     /// </summary>
     Profile Saved(InputDevice d) { if (profiles.TryGetValue(d.deviceId, out var cached)) { return cached; } string json = PlayerPrefs.GetString(ProfileKey(d), ""); var profile = string.IsNullOrEmpty(json) ? null : JsonUtility.FromJson<Profile>(json); profiles[d.deviceId] = profile; return profile; }
     static ButtonControl Button(InputDevice d, string path) => string.IsNullOrEmpty(path) ? null : d.TryGetChildControl<ButtonControl>(path);

@@ -603,7 +603,7 @@ public sealed class RashMenuGraphics
         }
         ResultColumn("PLACE " + race.Place + " / 16", 88, 180);
         // Minutes and seconds with tenths. For example, 125.3 s shows as "TIME 02:05.3".
-        ResultColumn(string.Format("TIME {0:00}:{1:00.0}", Mathf.FloorToInt(elapsed / 60f), elapsed % 60f), 232, 180);
+        ResultColumn(string.Format(CultureInfo.InvariantCulture, "TIME {0:00}:{1:00.0}", Mathf.RoundToInt(elapsed * 10) / 600, Mathf.RoundToInt(elapsed * 10) % 600 / 10f), 232, 180);
         if (receipt != null)
         {
             ResultColumn(receipt.Label + " " + (receipt.Delta >= 0 ? "+" : "-") + "$" + System.Math.Abs(receipt.Delta), 88, 192);

@@ -1266,9 +1266,9 @@ public class RashPrototype : MonoBehaviour
         bool unlimitedMoney = optionsMenu.UnlimitedMoney;
         garage = new RashGarage(PersistentPlayer, save.garage); garage.UnlimitedMoney = unlimitedMoney; garage.Store(); cash = garage.Cash;
         playerProfile = save.player; trackIndex = save.country; level = save.level;
-        if (!RashCampaignProgress.Available(trackIndex, level)) trackIndex = campaign.FirstUnqualified(level);
         inventory.Restore((RashWeapon)save.weapon, save.weaponUses, save.weaponUsesTracked, save.inventoryUses, save.inventoryTracked);
         campaign.Restore(save.qualifications, save.adviserGrudge, save.completedScenes); assignment.Restore(save.assignment);
+        if (!RashCampaignProgress.Available(trackIndex, level)) trackIndex = campaign.FirstUnqualified(level);
         // The race keeps a reference to the profile's stats, so it is pointed at the loaded
         // profile's stats.
         if (race != null) race.LifetimeStats = playerProfile.stats;
@@ -2849,7 +2849,7 @@ public class RashPrototype : MonoBehaviour
                 RetroText(new Rect(sw * .32f, hudTop + sh * .07f, sw * .12f, sh * .05f), "PLACE", 16, Color.white);
                 RetroText(new Rect(sw * .73f, hudTop + sh * .1f, sw * .2f, sh * .05f), next == null ? "--" : string.Format("DAMAGE {0:0}%", 100 - next.Health), 16, Color.yellow);
                 RetroText(new Rect(sw * .015f, hudTop + sh * .15f, sw * .25f, sh * .04f), string.Format("DAMAGE {0:0}%", 100 - race.PlayerHealth), 14, Color.yellow);
-                RetroText(new Rect(sw * .015f, hudTop + sh * .1f, sw * .25f, sh * .045f), string.Format("{0:00}:{1:00.0}", elapsed / 60, elapsed % 60), 18, Color.green);
+                RetroText(new Rect(sw * .015f, hudTop + sh * .1f, sw * .25f, sh * .045f), string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:00}:{1:00.0}", Mathf.RoundToInt(elapsed * 10) / 600, Mathf.RoundToInt(elapsed * 10) % 600 / 10f), 18, Color.green);
             }
             if (!originalArt.HasHud) RetroText(new Rect(sw * .02f, sh * .01f, sw * .55f, sh * .055f), string.Format("{0} / 16    {1:0.00} MI TO FINISH", race.Place, race.MilesRemaining), 17, Color.white);
 
