@@ -116,7 +116,7 @@ public class RashPrototype : MonoBehaviour
     readonly RashHazardMotion playerHazards = new RashHazardMotion();
     readonly bool[] rivalRamp = new bool[14];
     bool playerRamp, policeRamp;
-    float playerJump, policeJump, leanInput;
+    float playerJump, policeJump, lean;
     Transform rider;
     Camera roadCamera;
     Camera rearCamera, rightRearCamera;
@@ -643,8 +643,7 @@ public class RashPrototype : MonoBehaviour
         for (int i = 0; i < traffic.Cars.Count; i++)
         {
             RashTraffic.Car car = traffic.Cars[i];
-            float z = car.Distance; float off = car.Lane; Vector3 pos = RoadPoint(z, off);
-            Transform t = new GameObject("Moving traffic car " + i).transform; t.SetParent(courseWorld, false); t.position = pos;
+            Transform t = new GameObject("Moving traffic car " + i).transform; t.SetParent(courseWorld, false); t.position = RoadPoint(car.Distance, car.Lane);
             Material paint = Material(i % 2 == 0 ? new Color(.7f, .2f, .12f) : new Color(.7f, .75f, .8f));
             Part(t, "Car body", PrimitiveType.Cube, new Vector3(0, .6f, 0), new Vector3(1.8f, .65f, 3.6f), paint);
             Part(t, "Car roof", PrimitiveType.Cube, new Vector3(0, 1.1f, 0), new Vector3(1.5f, .55f, 1.7f), paint);
@@ -694,7 +693,7 @@ public class RashPrototype : MonoBehaviour
                 // Model 60 cannot be knocked aside and is drawn and collided at 1.25 times its
                 // size.
                 roadActor.Immovable = model.id == 60;
-                if (model.id == 60) { roadActor.WorldHeight = model.height * 0.059375f * 1.25f; roadActor.Radius *= 1.25f; }
+                if (model.id == 60) { roadActor.WorldHeight = model.height * RashRiderAnimation.UnitsPerPixel * 1.25f; roadActor.Radius *= 1.25f; }
                 roadActor.NativeIdle = $"{RashCourse.AssetRoot}/Scenery/model_{model.id}"; roadActor.NativeHit = $"{RashCourse.AssetRoot}/Actors/hit_{model.id}"; roadActor.NativeHeight = model.height; roadActor.NativeSound = model.sound;
                 roadActor.NativeSounds = model.id == 60 ? new[] { 29, 30 } : RashActorSounds.For(model.id, false);
                 var nativeActor = RashNativeActors.Get(RashCountryCatalog.Get(trackIndex).key, model.id);
@@ -711,7 +710,7 @@ public class RashPrototype : MonoBehaviour
                 // and everything else is at least 0.8 units tall.
                 if (trackIndex != 0)
                 {
-                    roadActor.WorldHeight = model.kind == 0 ? 2.97f : Mathf.Max(0.8f, model.height * 0.059375f) * (model.id == 60 ? 1.25f : 1);
+                    roadActor.WorldHeight = model.kind == 0 ? 2.97f : Mathf.Max(0.8f, model.height * RashRiderAnimation.UnitsPerPixel) * (model.id == 60 ? 1.25f : 1);
                     // Missing capture bytes use this board's own verified visible side.
                     if (!model.hitMatched && (nativeActor == null || !nativeActor.hitVerified)) roadActor.NativeHit = $"{RashCourse.AssetRoot}/Actors/unmapped_{model.id}";
                 }
@@ -720,7 +719,7 @@ public class RashPrototype : MonoBehaviour
                 // An actor is not also a prop or obstacle.
                 continue;
             }
-            float height = model.height * 0.059375f * placement.scale;
+            float height = model.height * RashRiderAnimation.UnitsPerPixel * placement.scale;
             if (model.category == "building") height *= 1.2075f;
             float width = height * model.width / model.height;
             // Pushes the prop out until its widest half, measured from its pivot, clears the road
@@ -737,11 +736,11 @@ public class RashPrototype : MonoBehaviour
             GameObject visual = originalArt.RegisterCourseProp(proxy, model, height, pos, placement.flip);
             if (visual)
             {
-                RashCourseProp course = visual.AddComponent<RashCourseProp>();
-                course.Model = model.id;
-                course.NativeDistance = placement.nativeDistance;
-                course.Distance = z;
-                course.Lane = offset;
+                RashCourseProp courseProp = visual.AddComponent<RashCourseProp>();
+                courseProp.Model = model.id;
+                courseProp.NativeDistance = placement.nativeDistance;
+                courseProp.Distance = z;
+                courseProp.Lane = offset;
             }
             bool sign = model.category == "sign" || model.id == 326 || model.id == 327;
             bool pylon = model.id == 117 || model.id == 118;
@@ -779,9 +778,9 @@ public class RashPrototype : MonoBehaviour
             roadActor.NativeHit = $"{RashCourse.AssetRoot}/Actors/road_{prop.type}_hit";
             // The texture height sets both the hit height and the world height, so the idle art
             // resource must exist for every road type in the data.
-            var scene = Resources.Load<Texture2D>("RoadRash3/" + roadActor.NativeIdle);
-            roadActor.NativeHeight = scene.height;
-            roadActor.WorldHeight = Mathf.Max(.8f, scene.height * 0.059375f);
+            var idleTexture = Resources.Load<Texture2D>("RoadRash3/" + roadActor.NativeIdle);
+            roadActor.NativeHeight = idleTexture.height;
+            roadActor.WorldHeight = Mathf.Max(.8f, idleTexture.height * RashRiderAnimation.UnitsPerPixel);
             roadActor.NativeSounds = RashActorSounds.For(prop.type, true);
             roadActor.NativeSound = roadActor.NativeSounds != null && roadActor.NativeSounds.Length > 0 ? roadActor.NativeSounds[0] : -1;
             actorModels.Add(originalArt.RegisterRoadActor(roadActor, RoadPoint(z, offset)));
@@ -809,7 +808,7 @@ public class RashPrototype : MonoBehaviour
             bull.NativeModel = 60; bull.Immovable = true; bull.OptionalBull = true; bull.Radius = 1.125f;
             bull.NativeIdle = $"{RashCourse.AssetRoot}/Actors/bull_idle"; bull.NativeHit = $"{RashCourse.AssetRoot}/Actors/bull_hit";
             var bullTexture = Resources.Load<Texture2D>("RoadRash3/" + bull.NativeIdle); bull.NativeHeight = bullTexture.height;
-            bull.WorldHeight = bullTexture.height * 0.059375f * 1.25f;
+            bull.WorldHeight = bullTexture.height * RashRiderAnimation.UnitsPerPixel * 1.25f;
             bull.NativeSounds = new[] { 29, 30 }; bull.NativeSound = 29;
             actorModels.Add(originalArt.RegisterRoadActor(bull, RoadPoint(bull.Distance, 0)));
         }
@@ -818,8 +817,7 @@ public class RashPrototype : MonoBehaviour
             float z = RashCourse.Distance(prop.nativeDistance);
             float offset = prop.lateral * 0.030212402f;
             Vector3 pos = RoadPoint(z, offset);
-            Material m = fallbackMaterial;
-            GameObject p = CourseBlock("Original road debris", PrimitiveType.Cube, pos + Vector3.up * 0.2f, new Vector3(0.5f, 0.4f, 0.5f), m);
+            GameObject p = CourseBlock("Original road debris", PrimitiveType.Cube, pos + Vector3.up * 0.2f, new Vector3(0.5f, 0.4f, 0.5f), fallbackMaterial);
             originalArt.RegisterProp(p, RashCourse.AssetRoot + "/Scenery/prop_" + prop.type, 0.6f, pos);
             obstacles.Add(new RashRoadObstacle
             {
@@ -836,8 +834,8 @@ public class RashPrototype : MonoBehaviour
     /// </summary>
     void CreateSceneryDetails(Material fallbackMaterial)
     {
-        System.Collections.Generic.List<RashCourse.Model> trees = new System.Collections.Generic.List<RashCourse.Model>(),
-            buildings = new System.Collections.Generic.List<RashCourse.Model>();
+        List<RashCourse.Model> trees = new List<RashCourse.Model>(),
+            buildings = new List<RashCourse.Model>();
         foreach (var m in RashCourse.Data.models)
         {
             if (m.kind < 0 && m.category == "tree") trees.Add(m);
@@ -857,7 +855,7 @@ public class RashPrototype : MonoBehaviour
                     if (source.Count == 0) continue;
                     var model = source[random.Next(source.Count)];
                     float foot = z + (float)random.NextDouble() * 36 - 18;
-                    float modelHeight = model.height * 0.059375f * (model.category == "building" ? 1.2075f : 1);
+                    float modelHeight = model.height * RashRiderAnimation.UnitsPerPixel * (model.category == "building" ? 1.2075f : 1);
                     float clearance = RoadWidth / 2 + Mathf.Max(model.pivotX, model.width - model.pivotX) * modelHeight / model.height + 3;
                     // The near row sits at least 20 units out and the far row at least 38, plus up
                     // to 18 units of random spread. Both stay past the model's own clearance.
@@ -1009,14 +1007,14 @@ public class RashPrototype : MonoBehaviour
         RenderSettings.fogStartDistance = trackIndex == 0 ? 50 : 180; RenderSettings.fogEndDistance = trackIndex == 0 ? 225 : 300;
         if (trackIndex != 0)
         {
-            Texture2D cached = Resources.Load<Texture2D>("RoadRash3/Countries/" + RashCountryCatalog.Get(trackIndex).key + "/ground");
-            if (cached)
+            Texture2D ground = Resources.Load<Texture2D>("RoadRash3/Countries/" + RashCountryCatalog.Get(trackIndex).key + "/ground");
+            if (ground)
             {
-                Color fallback = Color.clear;
+                Color average = Color.clear;
                 // Averages every pixel. Each one adds 1/(width*height) of its color, so the sum is
                 // the mean color.
-                foreach (Color32 p in cached.GetPixels32()) fallback += (Color)p / (cached.width * cached.height);
-                RenderSettings.fogColor = Color.Lerp(fallback, sky, 0.12f);
+                foreach (Color32 p in ground.GetPixels32()) average += (Color)p / (ground.width * ground.height);
+                RenderSettings.fogColor = Color.Lerp(average, sky, 0.12f);
             }
         }
     }
@@ -1027,9 +1025,9 @@ public class RashPrototype : MonoBehaviour
         // Track 0 uses the named textures. Other countries map the road asset to their road
         // texture and every other asset to their ground texture.
         string path = trackIndex == 0 ? asset : "Countries/" + RashCountryCatalog.Get(trackIndex).key + "/" + (asset == "road_brazil" ? "road" : "ground");
-        Texture2D cached = Resources.Load<Texture2D>("RoadRash3/" + path);
-        surface.mainTexture = cached;
-        if (cached) { cached.wrapMode = TextureWrapMode.Repeat; surface.color = Color.white; }
+        Texture2D texture = Resources.Load<Texture2D>("RoadRash3/" + path);
+        surface.mainTexture = texture;
+        if (texture) { texture.wrapMode = TextureWrapMode.Repeat; surface.color = Color.white; }
         surface.mainTextureScale = scale;
     }
     /// <summary>
@@ -1056,7 +1054,6 @@ public class RashPrototype : MonoBehaviour
     }
     void BeginOpening(string automatic, string legacy)
     {
-        RashSaveGame.Snapshot _;
         // The automatic save wins over the legacy manual save. If neither decodes, there is no
         // Continue.
         openingSave = RashSaveGame.Decode(automatic, out _) ? automatic : RashSaveGame.Decode(legacy, out _) ? legacy : "";
@@ -1369,7 +1366,7 @@ public class RashPrototype : MonoBehaviour
     {
         Vector3 forward = new Vector3(rider.forward.x, 0, rider.forward.z).normalized;
         // The camera pulls back from 7.2 to 7.6 units as speed rises toward 58.
-        float title = Mathf.Lerp(7.2f, 7.6f, Mathf.Clamp01(speed / 58));
+        float followDistance = Mathf.Lerp(7.2f, 7.6f, Mathf.Clamp01(speed / 58));
         // The camera follows the road-level bike, not its jump height, so ramps do not shake the
         // view.
         Vector3 bike = rider.position - Vector3.up * PlayerAirHeight;
@@ -1379,7 +1376,7 @@ public class RashPrototype : MonoBehaviour
             rollout = Mathf.SmoothStep(0, 1, Mathf.Clamp01(finishDelay / 3));
             if (race.State == RashRaceState.Phase.GameOver) bike = Vector3.Lerp(bike, RoadPoint(race.BikePosition.y, race.BikePosition.x), rollout);
         }
-        roadCamera.transform.position = bike - forward * (title + rollout * 6) + Vector3.up * (5.4f + rollout * 2);
+        roadCamera.transform.position = bike - forward * (followDistance + rollout * 6) + Vector3.up * (5.4f + rollout * 2);
         roadCamera.transform.LookAt(bike + forward * Mathf.Lerp(20, 6, rollout) + Vector3.up * 1.6f);
         if (cockpitUnderlay) cockpitUnderlay.Refresh();
         if (rearCamera)
@@ -1581,7 +1578,7 @@ public class RashPrototype : MonoBehaviour
     /// Smoke needs speed over 18, the rider up and on the ground, and either an active hazard or a
     /// hard, held lean.
     /// </summary>
-    bool ShouldSmoke() => speed > 18f && race.PlayerDown == 0f && !PlayerAirborne && (playerHazards.Remaining > 0f || Mathf.Abs(lastSteer) > .25f && (Mathf.Abs(leanInput) > .65f || turnHold > .9f));
+    bool ShouldSmoke() => speed > 18f && race.PlayerDown == 0f && !PlayerAirborne && (playerHazards.Remaining > 0f || Mathf.Abs(lastSteer) > .25f && (Mathf.Abs(lean) > .65f || turnHold > .9f));
     /// <summary>
     /// Fixed 30 fps with vsync off. OnDestroy restores the previous settings.
     /// </summary>
@@ -1723,16 +1720,16 @@ public class RashPrototype : MonoBehaviour
         }
         else if (!weaponPreparing && attackTime <= 0 && race.PlayerDown == 0 && !playerStunned && !controls.CyclePressed)
         {
-            int marked = controls.KickPressed ? 2 : controls.UpperAttackPressed ? 1 : 0;
+            int pressedKind = controls.KickPressed ? 2 : controls.UpperAttackPressed ? 1 : 0;
             bool held = !controls.KickPressed && !controls.UpperAttackPressed && armedHeld && attack;
             // A kick or upper press arms at once. A plain attack arms only when it is held with an
             // upper input and a melee weapon (not the oil can).
-            if (marked > 0 || held)
+            if (pressedKind > 0 || held)
             {
-                readyAttackKind = marked; weaponPreparing = true; attack = false;
-                if (marked != 2 && race.PlayerWeapon != RashWeapon.None && race.PlayerWeapon != RashWeapon.OilCan)
+                readyAttackKind = pressedKind; weaponPreparing = true; attack = false;
+                if (pressedKind != 2 && race.PlayerWeapon != RashWeapon.None && race.PlayerWeapon != RashWeapon.OilCan)
                     originalArt.PlayWeaponReady(rider, race.PlayerWeapon, turn < 0);
-                else rider.GetComponentInChildren<RashRiderAnimation>().PlayHeld(marked == 2 ? "kick" : "backhand", turn < 0);
+                else rider.GetComponentInChildren<RashRiderAnimation>().PlayHeld(pressedKind == 2 ? "kick" : "backhand", turn < 0);
             }
         }
         UpdateLean(turn, dt);
@@ -1827,17 +1824,17 @@ public class RashPrototype : MonoBehaviour
         rider.position = RoadPoint(travel, lateral) + Vector3.up * PlayerAirHeight;
         // When hit or stunned the bike wobbles ±15°. Otherwise it leans up to 28° with the
         // steering.
-        float playerCrash = race.PlayerDown > 0 ? 0 : race.PlayerReaction > 0 || race.PlayerStun > 0 ? Mathf.Sin(elapsed * 25) * 15 : -leanInput * 28;
-        rider.rotation = Quaternion.Euler(-wheelieAmount * 12, RashCourse.Heading(travel), playerCrash);
+        float playerRoll = race.PlayerDown > 0 ? 0 : race.PlayerReaction > 0 || race.PlayerStun > 0 ? Mathf.Sin(elapsed * 25) * 15 : -lean * 28;
+        rider.rotation = Quaternion.Euler(-wheelieAmount * 12, RashCourse.Heading(travel), playerRoll);
         originalArt.SetBikeHitFlash(rider, race.PlayerReaction > 0.25f ? 0.8f : 0f);
         originalArt.SetBikeDown(rider, race.PlayerDown > 0, race.PlayerDown);
-        originalArt.SetBikeLean(rider, race.PlayerDown > 0 ? 0 : leanInput);
+        originalArt.SetBikeLean(rider, race.PlayerDown > 0 ? 0 : lean);
         originalArt.SetBikeRampFlight(rider, PlayerAirborne ? Mathf.Max(playerJump, 0.01f) : 0);
         originalArt.SetBikeStun(rider, race.PlayerStun, race.PlayerStunWeapon != RashWeapon.Mace);
         UpdatePlayerWeaponVisual(); recoveryVisual.Present(race); UpdateWeaponEvent();
         UpdateChaseCamera(); UpdateOpponentVisuals(); UpdatePoliceVisuals();
         StepBikeMotion(dt);
-        tireSmoke.Step(dt, ShouldSmoke(), rider, speed, leanInput);
+        tireSmoke.Step(dt, ShouldSmoke(), rider, speed, lean);
         if (sound)
         {
             sound.Race(race, ShouldSmoke(), false);
@@ -1859,7 +1856,7 @@ public class RashPrototype : MonoBehaviour
             if (!finishRecorded)
             {
                 campaign.RecordAdviserContact(race.AdviserProvoked);
-                if (race.State == RashRaceState.Phase.Finished) { campaign.Record(level, raceTrackIndex, race.Place); nextRaceIndex = campaign.NextUnqualified(raceTrackIndex, level); }
+                if (race.State == RashRaceState.Phase.Finished) campaign.Record(level, raceTrackIndex, race.Place);
                 nextRaceIndex = campaign.NextUnqualified(raceTrackIndex, level);
                 // The cash before settling and the penalty are kept so an assignment offer can
                 // waive them later.
@@ -1970,7 +1967,7 @@ public class RashPrototype : MonoBehaviour
                 if (race.PlayerDown == 0) foreach (var actor in roadActors.Actors) if (finishSpeed > 1 && playerJump == 0 && roadActors.Hit(actor, oldTravel, oldLane, travel, lateral))
                 {
                     if (actor.Immovable) CrashFinish(finishSpeed, travel);
-                    else { playerRamp = false; playerJump = .9f; }
+                    else { playerRamp = false; playerJump = RashRoadActors.JumpDuration; }
                     if (sound) sound.Person(actor);
                 }
                 StepRoadSigns(step);
@@ -2033,10 +2030,10 @@ public class RashPrototype : MonoBehaviour
         turnHold = Mathf.Abs(turn) > .1f && Mathf.Sign(turn) == Mathf.Sign(lastSteer) ? turnHold + dt : 0;
         lastSteer = turn;
         float delay = Mathf.SmoothStep(0, 1, Mathf.Clamp01((turnHold - .15f) / 1.6f));
-        float wanted = turn * (.35f + .65f * delay), invisibleForward = speed > 5 ? wanted : 0;
+        float wanted = turn * (.35f + .65f * delay), targetLean = speed > 5 ? wanted : 0;
         // The garage response scales the lean-in rate and the garage centering scales the return
         // rate. Without a garage both are 1.
-        leanInput = Mathf.MoveTowards(leanInput, invisibleForward, dt * (Mathf.Abs(turn) > .1f ? 1.6f * (garage?.Stats.Response ?? 1) : 3f * (garage?.Stats.Centering ?? 1)));
+        lean = Mathf.MoveTowards(lean, targetLean, dt * (Mathf.Abs(turn) > .1f ? 1.6f * (garage?.Stats.Response ?? 1) : 3f * (garage?.Stats.Centering ?? 1)));
     }
     /// <summary>
     /// Counts down to the impact of a pending attack, and exposes the remaining windup to the race
@@ -2144,27 +2141,25 @@ public class RashPrototype : MonoBehaviour
         // Target codes: -3 pedestrian, -2 police, -1 miss, otherwise a rival index.
         if (rival == -3)
         {
-            if (roadActors.Punch(pedestrianTarget)) { playerProfile.stats.hitsLanded++; haptics.Impact(.2f, .35f, .1f); if (sound) { sound.Hit(type == RashStrike.Weapon ? race.PlayerWeapon : RashWeapon.None); sound.Person(pedestrianTarget); } }
+            if (roadActors.Punch(pedestrianTarget)) { playerProfile.stats.hitsLanded++; haptics.Impact(.2f, .35f, .1f); if (sound) { sound.Hit(damageWeapon); sound.Person(pedestrianTarget); } }
             UpdateActorVisuals();
         }
         else if (rival == -2)
         {
-            var hitWeapon = type == RashStrike.Weapon ? race.PlayerWeapon : RashWeapon.None;
-            police.Hit(race, type, hitWeapon);
+            police.Hit(race, type, damageWeapon);
             haptics.Impact(.2f, .35f, .1f);
             originalArt.StopBikeAnimation(policeBike);
-            if (sound) sound.CombatHit(hitWeapon, 0f, false);
+            if (sound) sound.CombatHit(damageWeapon, 0f, false);
             UpdatePoliceVisuals();
         }
         else if (rival != -1)
         {
             hits++;
             var target = race.Rivals[rival];
-            var hitWeapon = type == RashStrike.Weapon ? race.PlayerWeapon : RashWeapon.None;
-            int launch = target.Lane >= lateral ? 1 : -1;
-            bool landed = race.StrikeRival(rival, type, launch);
+            int side = target.Lane >= lateral ? 1 : -1;
+            bool landed = race.StrikeRival(rival, type, side);
             if (landed) haptics.Impact(.2f, .35f, .1f);
-            if (landed && sound) sound.CombatHit(hitWeapon, (target.Lane - lateral) / 8f, RashCombat.FemaleVoice(target.Name));
+            if (landed && sound) sound.CombatHit(damageWeapon, (target.Lane - lateral) / 8f, RashCombat.FemaleVoice(target.Name));
             originalArt.StopBikeAnimation(opponents[rival]);
             lastAttack += target.Down > 0 ? " - RIVAL DOWN!" : " HIT!";
             UpdateOpponentVisuals();
@@ -2209,18 +2204,18 @@ public class RashPrototype : MonoBehaviour
         {
             var rival = race.Rivals[i];
             float z = rival.Distance, hit = rival.HitSide;
-            float crash = rival.Down > 0
+            float roll = rival.Down > 0
                 ? 0
                 : rival.Reaction > 0 || rival.Stun > 0 ? Mathf.Sin(elapsed * 28 + i) * 20 + hit * 12
                 : Mathf.Clamp((rival.TargetLane - rival.Lane) * -4f, -10, 10);
-            if (rival.KickSlideTime > 0 && rival.Down == 0) crash = RashRaceState.KickSlideRoll(rival);
+            if (rival.KickSlideTime > 0 && rival.Down == 0) roll = RashRaceState.KickSlideRoll(rival);
             bool standing = rival.Down > 0 && rival.RecoveryState != RashRaceState.Recovery.None;
             // A fallen rider who is recovering is drawn at its feet position. Others are drawn at
             // the bike position plus the larger jump or crest lift.
             opponents[i].position = (standing ? RoadPoint(rival.FootPosition.y, rival.FootPosition.x)
                                               : RoadPoint(z, rival.Lane)) +
                                     Vector3.up * Mathf.Max(RashRoadActors.JumpHeight(rivalJump[i], rivalRamp[i]), rivalCrests[i].Height);
-            opponents[i].rotation = Quaternion.Euler(0, RashCourse.Heading(z), crash);
+            opponents[i].rotation = Quaternion.Euler(0, RashCourse.Heading(z), roll);
             originalArt.SetBikeHitFlash(opponents[i], 0f);
             originalArt.SetBikeDown(opponents[i], rival.Down > 0, rival.Down);
             originalArt.SetBikeStun(opponents[i], rival.Stun, rival.StunWeapon != RashWeapon.Mace);
@@ -2247,27 +2242,27 @@ public class RashPrototype : MonoBehaviour
         if (!policeBike) return;
         policeBike.gameObject.SetActive(police.Active);
         if (!police.Active) return;
-        var rival = police.Rider;
-        bool downed = rival.Down > 0;
-        policeBike.position = (downed ? RoadPoint(rival.FootPosition.y, rival.FootPosition.x)
-                                      : RoadPoint(rival.Distance, rival.Lane)) +
+        var copRider = police.Rider;
+        bool downed = copRider.Down > 0;
+        policeBike.position = (downed ? RoadPoint(copRider.FootPosition.y, copRider.FootPosition.x)
+                                      : RoadPoint(copRider.Distance, copRider.Lane)) +
                               Vector3.up * (downed ? 0 : Mathf.Max(RashRoadActors.JumpHeight(policeJump, policeRamp), policeCrest.Height));
         // Police lean comes from the heading change over the next 45 units (7° gives full lean)
         // plus its lane gap, limited to ±1.
-        float curve = Mathf.DeltaAngle(RashCourse.Heading(rival.Distance), RashCourse.Heading(rival.Distance + 45));
-        float turn = downed || PoliceAirborne || rival.Speed < 2 ? 0 : Mathf.Clamp(curve / 7 + (rival.TargetLane - rival.Lane) * .3f, -1, 1);
-        float crash = downed ? 0 : rival.Reaction > 0 || rival.Stun > 0 ? Mathf.Sin(elapsed * 28) * 20 + rival.HitSide * 12 : -turn * 24;
-        if (rival.KickSlideTime > 0 && !downed) crash = RashRaceState.KickSlideRoll(rival);
-        policeBike.rotation = Quaternion.Euler(0, RashCourse.Heading(rival.Distance), crash);
+        float curve = Mathf.DeltaAngle(RashCourse.Heading(copRider.Distance), RashCourse.Heading(copRider.Distance + 45));
+        float turn = downed || PoliceAirborne || copRider.Speed < 2 ? 0 : Mathf.Clamp(curve / 7 + (copRider.TargetLane - copRider.Lane) * .3f, -1, 1);
+        float roll = downed ? 0 : copRider.Reaction > 0 || copRider.Stun > 0 ? Mathf.Sin(elapsed * 28) * 20 + copRider.HitSide * 12 : -turn * 24;
+        if (copRider.KickSlideTime > 0 && !downed) roll = RashRaceState.KickSlideRoll(copRider);
+        policeBike.rotation = Quaternion.Euler(0, RashCourse.Heading(copRider.Distance), roll);
         originalArt.SetBikeLean(policeBike, turn);
-        policeBike.GetComponentInChildren<RashRiderAnimation>(true).SetPoliceReaction(downed ? 0 : rival.Reaction);
-        originalArt.SetBikeDown(policeBike, downed, rival.Down); policeRecovery.PresentRival(rival);
-        originalArt.SetBikeStun(policeBike, rival.Stun, rival.StunWeapon != RashWeapon.Mace);
+        policeBike.GetComponentInChildren<RashRiderAnimation>(true).SetPoliceReaction(downed ? 0 : copRider.Reaction);
+        originalArt.SetBikeDown(policeBike, downed, copRider.Down); policeRecovery.PresentRival(copRider);
+        originalArt.SetBikeStun(policeBike, copRider.Stun, copRider.StunWeapon != RashWeapon.Mace);
         originalArt.SetBikeRampFlight(policeBike, PoliceAirborne ? Mathf.Max(policeJump, 0.01f) : 0);
-        originalArt.SetBikeWeapon(policeBike, !downed && rival.Stun == 0 && originalArt.WeaponSwinging(policeBike) ? rival.Weapon : RashWeapon.None);
+        originalArt.SetBikeWeapon(policeBike, !downed && copRider.Stun == 0 && originalArt.WeaponSwinging(policeBike) ? copRider.Weapon : RashWeapon.None);
         // Cycles through three fall sounds, starting at 70.
-        if (rival.Falls > policeFallsSeen && sound) { sound.Play(70 + rival.Falls % 3, 1); sound.RiderVoice(false, 0.65f); }
-        policeFallsSeen = rival.Falls;
+        if (copRider.Falls > policeFallsSeen && sound) { sound.Play(70 + copRider.Falls % 3, 1); sound.RiderVoice(false, 0.65f); }
+        policeFallsSeen = copRider.Falls;
     }
     /// <summary>
     /// Goes through every obstacle. Effect obstacles only launch grounded riders off ramps.
@@ -2305,8 +2300,8 @@ public class RashPrototype : MonoBehaviour
                 if ((playerSwipes || playerRecovers) && obstacle.Intersects(oldTravel, oldLane, travel, lateral)) hit = true;
                 for (int i = 0; i < race.Rivals.Length && !hit; i++)
                 {
-                    var feet = race.Rivals[i]; Vector2 start = previousRivalFeet[i], end = feet.FootPosition;
-                    if (feet.RecoveryState == RashRaceState.Recovery.Running && obstacle.Intersects(start.y, start.x, end.y, end.x)) hit = true;
+                    var rival = race.Rivals[i]; Vector2 start = previousRivalFeet[i], end = rival.FootPosition;
+                    if (rival.RecoveryState == RashRaceState.Recovery.Running && obstacle.Intersects(start.y, start.x, end.y, end.x)) hit = true;
                 }
             }
             if (police.Active && police.Rider.Down == 0 && !PoliceAirborne && police.Rider.Speed > 1 && obstacle.Intersects(previousPoliceDistance, previousPoliceLane, police.Rider.Distance, police.Rider.Lane)) hit = true;
@@ -2345,10 +2340,10 @@ public class RashPrototype : MonoBehaviour
     void LaunchRamp(RashRoadObstacle obstacle, int index)
     {
         bool half = obstacle.NativeType == 10;
-        float power = half ? 47 / 30f : .9f;
-        if (index < 0) { playerRamp = half; playerJump = power; }
-        else if (index < race.Rivals.Length) { rivalRamp[index] = half; rivalJump[index] = power; }
-        else { policeRamp = half; policeJump = power; }
+        float flightTime = half ? 47 / 30f : RashRoadActors.JumpDuration;
+        if (index < 0) { playerRamp = half; playerJump = flightTime; }
+        else if (index < race.Rivals.Length) { rivalRamp[index] = half; rivalJump[index] = flightTime; }
+        else { policeRamp = half; policeJump = flightTime; }
         if (obstacle.RampVisual) obstacle.RampVisual.Launch();
     }
     void StepJumpAudio()
@@ -2412,7 +2407,7 @@ public class RashPrototype : MonoBehaviour
                         speed = 0; originalArt.StopBikeAnimation(rider); if (sound) sound.Person(actor);
                     }
                 }
-                else { roadActors.Hit(actor, oldTravel, oldLane, travel, lateral); playerRamp = false; playerJump = .9f; if (sound) sound.Person(actor); }
+                else { roadActors.Hit(actor, oldTravel, oldLane, travel, lateral); playerRamp = false; playerJump = RashRoadActors.JumpDuration; if (sound) sound.Person(actor); }
             }
             for (int i = 0; i < race.Rivals.Length; i++)
             {
@@ -2420,7 +2415,7 @@ public class RashPrototype : MonoBehaviour
                 if (rival.Down == 0 && !rival.Finished && !RivalAirborne(i) && rival.Speed > 1 && roadActors.Touches(actor, previousRivalDistances[i], previousRivalLanes[i], rival.Distance, rival.Lane))
                 {
                     if (actor.Immovable) race.CrashRival(i);
-                    else { roadActors.Hit(actor, previousRivalDistances[i], previousRivalLanes[i], rival.Distance, rival.Lane); rivalRamp[i] = false; rivalJump[i] = .9f; }
+                    else { roadActors.Hit(actor, previousRivalDistances[i], previousRivalLanes[i], rival.Distance, rival.Lane); rivalRamp[i] = false; rivalJump[i] = RashRoadActors.JumpDuration; }
                     // Actor sounds from rivals more than 100 units away are skipped.
                     if (sound && Mathf.Abs(rival.Distance - travel) < 100) sound.Person(actor);
                 }
@@ -2429,7 +2424,7 @@ public class RashPrototype : MonoBehaviour
             if (police.Active && copRider.Down == 0 && !PoliceAirborne && copRider.Speed > 1 && roadActors.Touches(actor, previousPoliceDistance, previousPoliceLane, copRider.Distance, copRider.Lane))
             {
                 if (actor.Immovable) race.CrashAuxiliaryRider(copRider);
-                else { roadActors.Hit(actor, previousPoliceDistance, previousPoliceLane, copRider.Distance, copRider.Lane); policeRamp = false; policeJump = .9f; }
+                else { roadActors.Hit(actor, previousPoliceDistance, previousPoliceLane, copRider.Distance, copRider.Lane); policeRamp = false; policeJump = RashRoadActors.JumpDuration; }
                 if (sound && Mathf.Abs(copRider.Distance - travel) < 100) sound.Person(actor);
             }
         }
@@ -2557,7 +2552,7 @@ public class RashPrototype : MonoBehaviour
             bool feetHit = runOver && new RashRoadObstacle { Radius = .55f }.Intersects(
                 oldTravel - feet.y, oldLane - feet.x, travel - rival.FootPosition.y, lateral - rival.FootPosition.x);
             bool bodyHit = new RashRoadObstacle { Distance = rival.BikePosition.y, Lane = rival.BikePosition.x, Radius = .8f }.Intersects(oldTravel, oldLane, travel, lateral);
-            if (feetHit || bodyHit) { playerRamp = false; playerJump = .9f; if (feetHit) race.RunOverRider(rival); break; }
+            if (feetHit || bodyHit) { playerRamp = false; playerJump = RashRoadActors.JumpDuration; if (feetHit) race.RunOverRider(rival); break; }
         }
     }
     void ResolveVehicleContacts()
@@ -2648,12 +2643,12 @@ public class RashPrototype : MonoBehaviour
     {
         if (!policeVehicles.Striking) return;
         RashTraffic.Car helicopter = policeVehicles.Car;
-        bool solved = false;
+        bool struck = false;
         if (race.PlayerDown == 0 && !PlayerAirborne && RashTraffic.HitTime(helicopter, oldTravel, oldLane, travel, lateral, out float hit) &&
             race.CrashPlayer(Mathf.Max(35, speed), Mathf.Lerp(oldTravel, travel, hit), Mathf.Lerp(oldLane, lateral, hit), RashCrashFlight.OverRoof(speed)))
         {
             travel = race.PlayerDistance;
-            lateral = race.PlayerLane; speed = 0; originalArt.StopBikeAnimation(rider); solved = true;
+            lateral = race.PlayerLane; speed = 0; originalArt.StopBikeAnimation(rider); struck = true;
         }
         for (int i = 0; i < race.Rivals.Length; i++)
         {
@@ -2661,11 +2656,11 @@ public class RashPrototype : MonoBehaviour
             if (rival.Down != 0 || rival.Finished || RivalAirborne(i) || !RashTraffic.HitTime(helicopter, previousRivalDistances[i], previousRivalLanes[i],
                 rival.Distance, rival.Lane, out float rivalHit)) continue;
             race.CrashRival(i, Mathf.Lerp(previousRivalDistances[i], rival.Distance, rivalHit), Mathf.Lerp(previousRivalLanes[i], rival.Lane, rivalHit), RashCrashFlight.OverRoof(rival.Speed));
-            solved = true;
+            struck = true;
         }
         if (police.Active && police.Rider.Down == 0 && !PoliceAirborne && RashTraffic.HitTime(helicopter, previousPoliceDistance, previousPoliceLane, police.Rider.Distance, police.Rider.Lane, out float copHit))
-        { race.CrashAuxiliaryRider(police.Rider, RashCrashFlight.OverRoof(police.Rider.Speed)); solved = true; }
-        if (solved) policeVehicles.Rebound();
+        { race.CrashAuxiliaryRider(police.Rider, RashCrashFlight.OverRoof(police.Rider.Speed)); struck = true; }
+        if (struck) policeVehicles.Rebound();
     }
     Transform policeVehicleRoot;
     /// <summary>
@@ -2742,12 +2737,12 @@ public class RashPrototype : MonoBehaviour
         playerRamp = policeRamp = false; System.Array.Clear(rivalRamp, 0, rivalRamp.Length);
         foreach (var obstacle in obstacles) if (obstacle.RampVisual) obstacle.RampVisual.ResetPose();
         roadActors.Reset(); UpdateActorVisuals();
-        playerJump = policeJump = leanInput = turnHold = lastSteer = 0;
+        playerJump = policeJump = lean = turnHold = lastSteer = 0;
         playerHazards.Reset();
         foreach (var obstacle in obstacles) { obstacle.Broken = false; obstacle.FallTime = 0; }
         playerCrest.Reset(); policeCrest.Reset(); foreach (var crest in rivalCrests) crest.Reset();
         playerJumpAudio.Reset(); policeJumpAudio.Reset();
-        foreach (var crestAudio in rivalJumpAudio) crestAudio.Reset();
+        foreach (var jumpAudio in rivalJumpAudio) jumpAudio.Reset();
         System.Array.Clear(rivalJump, 0, rivalJump.Length);
         if (tireSmoke) tireSmoke.ResetPuffs();
         elapsed = 0; goBanner = 0; paused = pauseControls = pauseOverlayHidden = false; pauseIndex = 0; weaponPreparing = false; readyAttackKind = 0; weaponNoticeTime = 0;
@@ -2825,8 +2820,8 @@ public class RashPrototype : MonoBehaviour
         if (screen == GameScreen.Racing || screen == GameScreen.FinishRollout)
         {
             float hudTop = sh * .74f;
-            int ranked = race.ClosestRival(lateral);
-            RashRaceState.Rival next = ranked < 0 ? null : race.Rivals[ranked];
+            int closest = race.ClosestRival(lateral);
+            RashRaceState.Rival next = closest < 0 ? null : race.Rivals[closest];
             // The HUD shows whichever is closer to the player: the nearest rival or the active
             // police rider.
             if (police.Active && (next == null || new Vector2(police.Rider.Distance - travel, police.Rider.Lane - lateral).sqrMagnitude < new Vector2(next.Distance - travel, next.Lane - lateral).sqrMagnitude)) next = police.Rider;
