@@ -102,8 +102,8 @@ public sealed class RashCrossTraffic
             // Activation lead distance is the time to reach the target lane (distance over 12
             // lanes per second) times player speed, with speed floored at 20 and the result
             // clamped to 70..260. Example: 42 lanes at speed 58 gives 203.
-            float crossing = Mathf.Clamp(Mathf.Abs(-car.Direction * 42f - car.TargetLane) / 12f * Mathf.Max(20f, playerSpeed), 70f, 260f);
-            if (!car.Passed && distance > car.Distance - crossing && distance < car.Distance + 30f) car.Active = true;
+            float leadDistance = Mathf.Clamp(Mathf.Abs(-car.Direction * 42f - car.TargetLane) / 12f * Mathf.Max(20f, playerSpeed), 70f, 260f);
+            if (!car.Passed && distance > car.Distance - leadDistance && distance < car.Distance + 30f) car.Active = true;
             if (!car.Active || car.Wrecked) continue;
             car.Lane += car.Direction * 12f * dt;
             // Past 48 lanes the car has left the road and will not activate again until Reset.
@@ -255,9 +255,9 @@ public sealed class RashDisplay : MonoBehaviour
     public static Rect Viewport(float width, float height)
     {
         // Largest 16:9 rectangle that fits, centred. Example: 1920x1200 gives 1920x1080 at y 60.
-        float scale = Mathf.Min(width, height * 16f / 9f);
-        float h = scale * 9f / 16f;
-        return new Rect((width - scale) * .5f, (height - h) * .5f, scale, h);
+        float w = Mathf.Min(width, height * 16f / 9f);
+        float h = w * 9f / 16f;
+        return new Rect((width - w) * .5f, (height - h) * .5f, w, h);
     }
 
     public void LayoutNow()

@@ -10,12 +10,12 @@ public sealed class RashCockpitUnderlay : MonoBehaviour
     public void Initialize(Camera camera, RawImage roadView)
     {
         source = camera;
-        GameObject z = new GameObject("World behind cockpit", typeof(RectTransform), typeof(RawImage));
-        z.transform.SetParent(roadView.transform.parent, false);
+        GameObject underlay = new GameObject("World behind cockpit", typeof(RectTransform), typeof(RawImage));
+        underlay.transform.SetParent(roadView.transform.parent, false);
         // Putting it first among the siblings draws it under the cockpit art, so it shows only
         // through transparent parts.
-        z.transform.SetAsFirstSibling();
-        image = z.GetComponent<RawImage>();
+        underlay.transform.SetAsFirstSibling();
+        image = underlay.GetComponent<RawImage>();
         image.raycastTarget = false;
         image.rectTransform.anchorMin = Vector2.zero;
         // The strip spans the full width and the bottom 0.32142857 of the parent's height.
@@ -46,12 +46,12 @@ public sealed class RashCockpitUnderlay : MonoBehaviour
         // A slightly lower depth makes this camera render before the source camera.
         extension.depth = source.depth - .1f;
         extension.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
-        Matrix4x4 x = Matrix4x4.identity;
+        Matrix4x4 band = Matrix4x4.identity;
         // Clip-space y becomes 2.1111112*y + 3.1111112*w, so NDC y from about -1.947 to -1 fills
         // the texture. That is the band just below the source view's bottom edge.
-        x.m11 = 2.1111112f;
-        x.m13 = 3.1111112f;
-        extension.projectionMatrix = x * source.projectionMatrix;
+        band.m11 = 2.1111112f;
+        band.m13 = 3.1111112f;
+        extension.projectionMatrix = band * source.projectionMatrix;
         extension.enabled = visible;
     }
     /// <summary>

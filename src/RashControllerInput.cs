@@ -23,7 +23,7 @@ public sealed class RashControllerInput
     bool consume;
     bool previousConnected;
     bool gas, brake, attack, menuSelect, menuBack;
-    bool kick, upper, upperHeld, nitro, gesture, horn, artToggle;
+    bool kick, upper, upperHeld, nitro, gesture, horn, graphics;
     public RashControlScheme Scheme
     {
         get
@@ -65,7 +65,7 @@ public sealed class RashControllerInput
     public bool NitroPressed => ModernLayout && nitro;
     public bool GesturePressed => ModernLayout && gesture;
     public bool HornPressed => ModernLayout && horn;
-    public bool ArtTogglePressed => !KeyboardActive && !SetupActive && artToggle;
+    public bool GraphicsPressed => !KeyboardActive && !SetupActive && graphics;
     public bool SelectPressed => KeyboardDown(KeyCode.A) || KeyboardDown(KeyCode.Return) || KeyboardDown(KeyCode.KeypadEnter) || (!KeyboardActive && menuSelect);
     public bool BackPressed => KeyboardDown(KeyCode.D) || KeyboardDown(KeyCode.Escape) || (!KeyboardActive && menuBack);
     public RashInputFamily PromptFamily => KeyboardActive || active == null ? RashInputFamily.Keyboard : (active is Gamepad ? (active.layout.IndexOf("Dual", System.StringComparison.OrdinalIgnoreCase) >= 0 || (active.description.manufacturer ?? "").IndexOf("Sony", System.StringComparison.OrdinalIgnoreCase) >= 0 ? RashInputFamily.PlayStation : RashInputFamily.Xbox) : RashInputFamily.Genesis);
@@ -79,9 +79,9 @@ public sealed class RashControllerInput
     }
     public Gamepad ActiveGamepad => active as Gamepad is { added: true } pad ? pad : Gamepad.current;
     public bool AnyActivity { get; private set; }
-    public void ConsumeUntilRelease() { consume = true; previousDirections = Vector2.zero; }
+    public void ConsumeUntilRelease() { consume = true; previousMovement = Vector2.zero; }
     Vector2 padMovement;
-    Vector2 previousDirections;
+    Vector2 previousMovement;
     readonly float[] repeatAt = new float[4];
     readonly System.Collections.Generic.HashSet<KeyCode> edges = new System.Collections.Generic.HashSet<KeyCode>();
     static readonly KeyCode[] KeyboardActions = { KeyCode.A, KeyCode.S, KeyCode.D, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.Return, KeyCode.KeypadEnter, KeyCode.Escape, KeyCode.P, KeyCode.R, KeyCode.F1, KeyCode.F2, KeyCode.F4, KeyCode.F5, KeyCode.F6 };
@@ -214,7 +214,7 @@ public sealed class RashControllerInput
         if (phase < SetupSteps) { return; }
         // Saving switches the scheme to Custom and makes this device active and non-keyboard. The
         // consume flag keeps the final press from acting until the pad is neutral.
-        PlayerPrefs.SetString(ProfileKey(setupDevice), JsonUtility.ToJson(setup)); PlayerPrefs.Save(); profiles.Clear(); profiles[setupDevice.deviceId] = setup; active = setupDevice; SetupActive = false; SetScheme(RashControlScheme.Custom); consume = true; previousDirections = Vector2.zero; KeyboardActive = false;
+        PlayerPrefs.SetString(ProfileKey(setupDevice), JsonUtility.ToJson(setup)); PlayerPrefs.Save(); profiles.Clear(); profiles[setupDevice.deviceId] = setup; active = setupDevice; SetupActive = false; SetScheme(RashControlScheme.Custom); consume = true; previousMovement = Vector2.zero; KeyboardActive = false;
     }
     static bool Candidate(InputDevice d) { if (!d.added || !d.enabled || d is Keyboard || d is Mouse || d is Pen || d is Touchscreen) { return false; } return d is Gamepad || d is Joystick || (d.description.interfaceName == "HID" && FindMovement(d) != null); }
     /// <summary>
@@ -246,7 +246,7 @@ public sealed class RashControllerInput
     {
         _ = Scheme;
         AnyActivity = RashDesktopSession.KeyboardEnabled && ((Keyboard.current?.anyKey.isPressed ?? false) || (Keyboard.current?.anyKey.wasPressedThisFrame ?? false) || (Mouse.current != null && (Mouse.current.leftButton.isPressed || Mouse.current.rightButton.isPressed || Mouse.current.scroll.ReadValue().sqrMagnitude > 0f)));
-        edges.Clear(); gas = brake = attack = menuSelect = menuBack = false; kick = upper = upperHeld = kickHeld = nitro = gesture = horn = artToggle = cycle = false; padMovement = Vector2.zero; Disconnected = false;
+        edges.Clear(); gas = brake = attack = menuSelect = menuBack = false; kick = upper = upperHeld = kickHeld = nitro = gesture = horn = graphics = cycle = false; padMovement = Vector2.zero; Disconnected = false;
         if (SetupActive) { PollSetup(); return; }
         bool keyboardNow = false;
         foreach (var key in KeyboardActions) if (KeyboardDown(key) || KeyboardHeld(key)) { keyboardNow = true; break; }
@@ -256,7 +256,7 @@ public sealed class RashControllerInput
         cycle = !menuMode && KeyboardHeld(KeyCode.UpArrow) && (KeyboardDown(KeyCode.Return) || KeyboardDown(KeyCode.KeypadEnter));
         // The disconnect is reported only when a device had been connected on the previous poll
         // and the keyboard is not in use.
-        if (active != null && (!active.added || !active.enabled)) { Disconnected = previousConnected && !KeyboardActive; active = null; previousDirections = Vector2.zero; }
+        if (active != null && (!active.added || !active.enabled)) { Disconnected = previousConnected && !KeyboardActive; active = null; previousMovement = Vector2.zero; }
         foreach (var device in InputSystem.devices)
         {
             if (!Candidate(device)) { continue; }
@@ -329,7 +329,7 @@ public sealed class RashControllerInput
         actionChanged |= menuSelect || menuBack || gasB?.wasPressedThisFrame == true || brakeB?.wasPressedThisFrame == true || attackB?.wasPressedThisFrame == true || startB?.wasPressedThisFrame == true;
         // Stick motion counts as switching to the pad only past 0.25 length and only after moving
         // 0.25 from last frame, so stick drift does not steal focus from the keyboard.
-        actionChanged |= padMovement.sqrMagnitude > 0.0625f && (padMovement - previousDirections).sqrMagnitude > 0.0625f;
+        actionChanged |= padMovement.sqrMagnitude > 0.0625f && (padMovement - previousMovement).sqrMagnitude > 0.0625f;
         if (!keyboardNow && actionChanged) { KeyboardActive = false; }
 
         if (!menuMode)
@@ -339,7 +339,7 @@ public sealed class RashControllerInput
             // Start then raises no Return edge.
             if (!KeyboardActive) { cycle = cycleB?.wasPressedThisFrame == true || (!ModernDevice && padMovement.y > 0.5f && startB?.wasPressedThisFrame == true); }
         }
-        artToggle = graphicsB?.wasPressedThisFrame ?? false;
+        graphics = graphicsB?.wasPressedThisFrame ?? false;
         gas = !menuMode && (gasB?.isPressed ?? false);
         brake = !menuMode && (brakeB?.isPressed ?? false);
         attack = !menuMode && (attackB?.isPressed ?? false);
@@ -350,7 +350,7 @@ public sealed class RashControllerInput
         if (menuMode ? menuBack : attackB?.wasPressedThisFrame ?? false) { edges.Add(KeyCode.D); }
         if (startB?.wasPressedThisFrame == true && !cycle) { edges.Add(KeyCode.Return); }
         float[] directions = { -padMovement.x, padMovement.x, padMovement.y, -padMovement.y };
-        float[] previousDirection = { -previousDirections.x, previousDirections.x, previousDirections.y, -previousDirections.y };
+        float[] previousDirections = { -previousMovement.x, previousMovement.x, previousMovement.y, -previousMovement.y };
         KeyCode[] directionKeys = { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.UpArrow, KeyCode.DownArrow };
         for (int i = 0; i < 4; i++)
         {
@@ -358,7 +358,7 @@ public sealed class RashControllerInput
             // after that, using unscaled time so pause does not stop it.
             if (directions[i] > 0.55f)
             {
-                bool first = previousDirection[i] <= 0.55f;
+                bool first = previousDirections[i] <= 0.55f;
                 if (first || Time.unscaledTime >= repeatAt[i])
                 {
                     edges.Add(directionKeys[i]);
@@ -366,6 +366,6 @@ public sealed class RashControllerInput
                 }
             }
         }
-        previousDirections = padMovement;
+        previousMovement = padMovement;
     }
 }

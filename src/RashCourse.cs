@@ -70,8 +70,8 @@ public static class RashCourse {
         // along the mid heading, and the height changes by the averaged hill value times 0.002
         // grade.
         for (int i = Data.nativeStart + 1; i < centers.Length; i++) {
-            float half = (Data.turn[i - 1] + Data.turn[i]) * .5f * DegreesPerTurn * Mathf.Deg2Rad;
-            angles[i] = angles[i - 1] + half;
+            float turnStep = (Data.turn[i - 1] + Data.turn[i]) * .5f * DegreesPerTurn * Mathf.Deg2Rad;
+            angles[i] = angles[i - 1] + turnStep;
             float mid = (angles[i - 1] + angles[i]) * .5f;
             centers[i] = centers[i - 1] + new Vector3(Mathf.Sin(mid), 0, Mathf.Cos(mid)) * UnitsPerNative;
             centers[i].y = centers[i - 1].y

@@ -45,7 +45,7 @@ public sealed class RashDualSenseOutput
     }
 
     readonly System.Func<UnityEngine.InputSystem.DualShock.DualSenseGamepadHID, UsbReport, long> writer;
-    int initialized = -1;
+    int initializedDevice = -1;
     public RashDualSenseOutput(System.Func<UnityEngine.InputSystem.DualShock.DualSenseGamepadHID, UsbReport, long> reportWriter = null)
     {
         writer = reportWriter;
@@ -65,12 +65,12 @@ public sealed class RashDualSenseOutput
     public bool SendUsb(UnityEngine.InputSystem.DualShock.DualSenseGamepadHID pad, int reportSize, float low, float high, Color color)
     {
         // The setup flags are sent once per device; a different deviceId triggers setup again.
-        bool init = initialized != pad.deviceId;
+        bool init = initializedDevice != pad.deviceId;
         var report = UsbReport.Create(reportSize, low, high, color, init);
         bool ok = (writer != null ? writer(pad, report) : pad.ExecuteCommand(ref report)) >= 0;
         if (ok && init)
         {
-            initialized = pad.deviceId;
+            initializedDevice = pad.deviceId;
             Debug.Log("RASH_DUALSENSE_USB_READY: " + pad.displayName + ", output bytes " + reportSize);
             // The setup write carries no pulse, so false tells the caller to send again.
             return false; // deliver real pulses on the next event
@@ -78,5 +78,5 @@ public sealed class RashDualSenseOutput
         return ok;
     }
 
-    public void Forget() => initialized = -1;
+    public void Forget() => initializedDevice = -1;
 }

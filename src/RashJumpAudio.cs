@@ -4,7 +4,7 @@ public sealed class RashJumpAudio
 {
  bool airborne;
  public void Reset(){airborne=false;}
- public void Step(bool now,bool riding,Action<bool> play)
+ public void Step(bool airborneNow,bool riding,Action<bool> play)
  {
   // When not riding, state resets so remounting mid-air plays no false landing.
   if(!riding)
@@ -13,7 +13,7 @@ public sealed class RashJumpAudio
    return;
   }
   // Sound fires only on a change: leaving the ground plays false, landing plays true.
-  if(now!=airborne) play(!now);
-  airborne=now;
+  if(airborneNow!=airborne) play(!airborneNow);
+  airborne=airborneNow;
  }
 }

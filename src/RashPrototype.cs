@@ -1638,7 +1638,7 @@ public class RashPrototype : MonoBehaviour
         }
         if (finishScene) finishScene.SetPaused(pauseControls);
 	if (sound) { sound.PlayMusic(screen == GameScreen.Racing || screen == GameScreen.Results || screen == GameScreen.FinishRollout || screen == GameScreen.FinishScene || screen == GameScreen.LevelClearScene); if (paused || screen != GameScreen.Racing) sound.StopActions(); }
-        if (controls.Down(KeyCode.F4) || controls.ArtTogglePressed) displayFilter.Cycle();
+        if (controls.Down(KeyCode.F4) || controls.GraphicsPressed) displayFilter.Cycle();
         if (controls.Down(KeyCode.F2)) HandlePauseKey(KeyCode.F2);
         if (controls.Down(KeyCode.F1))
         {
