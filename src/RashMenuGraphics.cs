@@ -54,13 +54,13 @@ public sealed class RashMenuGraphics
     {
         if (motion == null) motion = JsonUtility.FromJson<MenuMotion>(Resources.Load<TextAsset>("RoadRash3/Menus/Motion/clip").text);
         frame = Mathf.FloorToInt(time / motion.frameSeconds) % motion.frames.Length;
-        Color32[] pixels;
-        if (!motionPixels.TryGetValue(frame, out pixels))
+        Color32[] framePixels;
+        if (!motionPixels.TryGetValue(frame, out framePixels))
         {
-            pixels = Image("Motion/" + motion.frames[frame]).GetPixels32();
-            motionPixels[frame] = pixels;
+            framePixels = Image("Motion/" + motion.frames[frame]).GetPixels32();
+            motionPixels[frame] = framePixels;
         }
-        return pixels;
+        return framePixels;
     }
     RashInputPrompts prompts = new RashInputPrompts(RashInputFamily.Keyboard, RashControlScheme.Modern);
     /// <summary>
@@ -113,8 +113,7 @@ public sealed class RashMenuGraphics
     }
     static Color32[] Read(string name)
     {
-        Texture2D texture = Resources.Load<Texture2D>("RoadRash3/Menus/" + name);
-        return texture.GetPixels32();
+        return Resources.Load<Texture2D>("RoadRash3/Menus/" + name).GetPixels32();
     }
     /// <summary>
     /// Redraw guard. When the key matches the last drawn screen, nothing is drawn and callers
@@ -284,18 +283,18 @@ public sealed class RashMenuGraphics
             if (string.Equals(RashCountryCatalog.Get(candidate).name, country, System.StringComparison.OrdinalIgnoreCase)) index = candidate;
         MapPin pin = System.Array.Find(pinLibrary.pins, p => p.country == index);
         string key = pin.key + (bright ? "_red" : "_black");
-        Color32[] pixels;
-        if (!pinImages.TryGetValue(key, out pixels))
+        Color32[] pinPixels;
+        if (!pinImages.TryGetValue(key, out pinPixels))
         {
-            pixels = Read("Pins/" + key);
-            pinImages[key] = pixels;
+            pinPixels = Read("Pins/" + key);
+            pinImages[key] = pinPixels;
         }
         // Pins are 8x8 and are stamped without clipping.
         for (int y = 0; y < 8; y++)
             for (int x = 0; x < 8; x++)
             {
-                Color32 texel = pixels[(7 - y) * 8 + x];
-                if (texel.a > 0) this.pixels[(223 - pin.y - y) * Width + pin.x + x] = texel;
+                Color32 texel = pinPixels[(7 - y) * 8 + x];
+                if (texel.a > 0) pixels[(223 - pin.y - y) * Width + pin.x + x] = texel;
             }
     }
     public Texture2D Track(string[] countries, int index, int level, RashCampaignProgress progress = null, float animationTime = -1f)
@@ -567,10 +566,8 @@ public sealed class RashMenuGraphics
         var appearance = RashRiderAppearance.ForPlayer(player.bikeColor, player.riderColor);
         // The palette swap. Each exact source colour is replaced by the player's matching bike or
         // outfit shade, in the same order as target.
-        Color32[] source = { new Color32(0, 182, 73, 255), new Color32(0, 109, 73, 255), new Color32(0, 73, 73, 255),
-            new Color32(146, 219, 219, 255), new Color32(109, 146, 182, 255), new Color32(73, 109, 146, 255) };
-        Color32[] target = { appearance.BikeLight, appearance.BikeMid, appearance.BikeDark, appearance.OutfitLight,
-            appearance.OutfitMid, appearance.OutfitDark };
+        Color32[] source = RashRiderAppearance.Keys;
+        Color32[] target = appearance.Colors;
         // Reads a 96x80 region from the cached sheet pixels. The row index assumes a 96-wide
         // sheet.
         for (int row = 0; row < 80; row++)

@@ -309,7 +309,7 @@ public sealed class RashRaceState
         }
         // Riders far behind the player close up and riders far ahead ease off; near the player
         // they pace it to fight, within 80% to 110% of their cruise.
-        float gap = dz, target = r.cruise * (gap > 150 ? 1.12f : gap < -300 ? .92f : 1);
+        float target = r.cruise * (dz > 150 ? 1.12f : dz < -300 ? .92f : 1);
         if (engage) target = Mathf.Clamp(playerSpeed + dz * .5f, r.cruise * .8f, r.cruise * 1.1f);
         if (r.Finished) target = 0;
         if (r.Stun > 0) target = r.Speed;
@@ -418,7 +418,7 @@ public sealed class RashRaceState
     /// The player's blow on rival rivalIndex, already range-checked by the driver. An unarmed blow
     /// that lands within StealWindow of the rival's own weapon impact takes that weapon.
     /// </summary>
-    public bool StrikeRival(int rivalIndex, RashStrike strike, int launch)
+    public bool StrikeRival(int rivalIndex, RashStrike strike, int side)
     {
         var r = Rivals[rivalIndex];
         if (State != Phase.Running || r.Down > 0 || r.Finished) return false;
@@ -430,7 +430,7 @@ public sealed class RashRaceState
             r.Weapon = RashWeapon.None;
             WeaponEventVersion++;
         }
-        Strike(r, RashCombat.StrikeDamage(strike, weapon), weapon, launch, strike == RashStrike.Kick);
+        Strike(r, RashCombat.StrikeDamage(strike, weapon), weapon, side, strike == RashStrike.Kick);
         if (LifetimeStats != null) LifetimeStats.hitsLanded++;
         if (r.Name == adviser) AdviserProvoked = true;
         return true;

@@ -159,10 +159,10 @@ public sealed class RashRoadActorVisual : MonoBehaviour
         if (actor.NativeHeight > 0) nativeHeight = actor.NativeHeight;
         // Maps the frame's height in pixels onto the world height it should have. For example, 36
         // pixels over 2.97 units is about 12.1 pixels per unit.
-        float unitsPerPixel = nativeHeight / targetHeight;
+        float pixelsPerUnit = nativeHeight / targetHeight;
         // Pivot y=.05 lifts the sprite slightly off the floor.
-        idle = Sprite.Create(idleTexture, new Rect(0, 0, idleTexture.width, idleTexture.height), new Vector2(.5f, .05f), unitsPerPixel);
-        hit = Sprite.Create(hitTexture, new Rect(0, 0, hitTexture.width, hitTexture.height), new Vector2(.5f, .05f), unitsPerPixel);
+        idle = Sprite.Create(idleTexture, new Rect(0, 0, idleTexture.width, idleTexture.height), new Vector2(.5f, .05f), pixelsPerUnit);
+        hit = Sprite.Create(hitTexture, new Rect(0, 0, hitTexture.width, hitTexture.height), new Vector2(.5f, .05f), pixelsPerUnit);
         image.sprite = idle; image.flipX = actor.NativeFlip;
     }
     private void OnEnable() { Camera.onPreCull += Prepare; }
@@ -180,8 +180,8 @@ public sealed class RashRoadActorVisual : MonoBehaviour
         }
         // Without hit sprites, the fallback tips over 85 degrees during the first 0.18 s of the
         // five-second knock-down that KnockDown sets.
-        float wasHit = IsDown ? Mathf.Clamp01((5 - actor.Down) / .18f) : 0;
-        transform.rotation = Quaternion.Euler(0, camera.transform.eulerAngles.y, -85 * wasHit);
+        float tip = IsDown ? Mathf.Clamp01((5 - actor.Down) / .18f) : 0;
+        transform.rotation = Quaternion.Euler(0, camera.transform.eulerAngles.y, -85 * tip);
     }
     /// <summary>
     /// The sprites were made at runtime, so they are destroyed here along with the object.
@@ -338,8 +338,8 @@ public sealed class RashHazardMotion
         Grace = Mathf.Max(0, Grace - dt); rampGrace = Mathf.Max(0, rampGrace - dt);
         // Integrate only the part of the interval that is still slipping, so the
         // slide distance does not depend on where a frame happens to end.
-        float remaining = Mathf.Min(dt, Remaining);
-        float old = age; age += remaining; Remaining = Mathf.Max(0, Remaining - dt);
+        float slipping = Mathf.Min(dt, Remaining);
+        float old = age; age += slipping; Remaining = Mathf.Max(0, Remaining - dt);
         // This is the integral of the push 0.6 + 0.4·sin(7t) over the slipping part of the
         // interval. The push is scaled to full strength at speed 20 and above.
         return side * Mathf.Clamp01(speed / 20) * 2 * ((age - old) * .6f + (Mathf.Cos(old * 7) - Mathf.Cos(age * 7)) * .4f / 7);
@@ -405,7 +405,7 @@ public sealed class RashSecondChance
     /// A null payload or a phase of None counts as valid. Any other phase needs every field in
     /// range.
     /// </summary>
-    public static bool Valid(Data data) { return data == null || data.phase == Phase.None || data.job >= Job.Repo && data.job <= Job.Snitch && data.phase >= Phase.Offer && data.phase <= Phase.Failure && data.country >= 0 && data.country < 7 && data.level >= 1 && data.level <= 5 && data.target >= 0 && data.target < 14 && data.beforeCash >= 0 && data.beforeCash <= 327670 && data.initialFalls >= 0 && !float.IsNaN(data.securedTime) && !float.IsInfinity(data.securedTime) && data.securedTime >= 0 && data.securedTime <= 6; }
+    public static bool Valid(Data data) { return data == null || data.phase == Phase.None || data.job >= Job.Repo && data.job <= Job.Snitch && data.phase >= Phase.Offer && data.phase <= Phase.Failure && data.country >= 0 && data.country < 7 && data.level >= 1 && data.level <= 5 && data.target >= 0 && data.target < 14 && data.beforeCash >= 0 && data.beforeCash <= RashGarage.MaxCash && data.initialFalls >= 0 && !float.IsNaN(data.securedTime) && !float.IsInfinity(data.securedTime) && data.securedTime >= 0 && data.securedTime <= 6; }
     public bool Offer(string reason, int cashBefore, int penalty, bool unlimited, int country, int level, RashRaceState race, int randomNibble)
     {
         // The job is only offered when there is no existing encounter, the game is not in
