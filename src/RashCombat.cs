@@ -19,7 +19,7 @@ public static class RashCombat
     /// This sets the inventory array size, so every RashWeapon id used must stay below 8.
     /// </summary>
     public const int WeaponCount = 8;
-    public static float NativeWeaponDamage(int weaponId, int strengthQ8 = 2048)
+    public static float NativeWeaponDamage(int weaponId, int strengthQ8 = DefaultStrengthQ8)
     {
         int ax, bx;
         switch (weaponId)
@@ -42,7 +42,7 @@ public static class RashCombat
         int raw = cx * bx >> 8;
         // The sign is flipped back so the returned damage is positive, on a 0-100 scale of 2560
         // stamina units.
-        return -raw * 4 * 100f / 2560f;
+        return -raw * 4 * 100f / NativeMaxStamina;
     }
 
     public static bool FemaleVoice(string name)

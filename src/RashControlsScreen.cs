@@ -206,7 +206,7 @@ public sealed class RashControlsScreen {
                         : character == '×' ? row == col || row == 6 - col
                         : character == '△' ? (row == 6 || col == 3 - row / 2 || col == 3 + row / 2)
                         : (row == 0 || row == 6 || col == 0 || col == 6);
-                    if (on) Fill(x + col * scale, y + row * scale, scale, scale, selected ? (Color32)new Color32(255, 255, 0, 255) : new Color32(0, 146, 255, 255));
+                    if (on) Fill(x + col * scale, y + row * scale, scale, scale, selected ? new Color32(255, 255, 0, 255) : new Color32(0, 146, 255, 255));
                 }
             }
             // Unknown characters still move the cursor forward one glyph width.

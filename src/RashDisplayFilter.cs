@@ -76,7 +76,7 @@ public sealed class RashDisplayFilter : System.IDisposable
                 if (v.a == 0) continue;
                 int px = first + i * 8 + x + (shade == 0 ? 1 : 0), py = 9 - y - (shade == 0 ? 1 : 0);
                 pixels[py * 192 + px] = shade == 0
-                    ? new Color32((byte)0, (byte)0, (byte)0, (byte)255)
+                    ? new Color32(0, 0, 0, 255)
                     : v;
             }
         }

@@ -18,7 +18,7 @@ public sealed class RashHudGraphics
   CompactNumber(string.Format("{0:00}:{1:00}",Mathf.FloorToInt(elapsed/60)%100,Mathf.FloorToInt(elapsed%60)),108,8,Green);
   RectFill(144,8,32,16,Black);
   rank=Mathf.Clamp(rank,1,16);
-  string t=rank.ToString(), label=rank==1?"ST":rank==2?"ND":rank==3?"RD":"TH", place=t+label;
+  string label=rank==1?"ST":rank==2?"ND":rank==3?"RD":"TH", place=rank+label;
   Text(place,144+(32-place.Length*8)/2,8,false);
   Blit(placeLabel,32,8,0,0,32,8,144,16);
   RectFill(142,30,36,16,Black);

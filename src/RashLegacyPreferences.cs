@@ -33,7 +33,7 @@ static void Initialize()
    // Only RASH_ keys are imported, and existing values are never overwritten.
    if(!name.StartsWith("RASH_",StringComparison.Ordinal)||PlayerPrefs.HasKey(name))continue;
    object value=item.Value;
-   if(value is int){int scalar=(int)value;PlayerPrefs.SetInt(name,scalar);}
+   if(value is int)PlayerPrefs.SetInt(name,(int)value);
    else if(value is string)PlayerPrefs.SetString(name,((string)value).TrimEnd('\0'));
    else if(value is byte[])PlayerPrefs.SetString(name,Encoding.UTF8.GetString((byte[])value).TrimEnd('\0'));
    else continue;

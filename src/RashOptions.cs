@@ -75,8 +75,8 @@ public sealed class RashOptions
                 if (select || back) { Page = View.Root; return null; }
                 int step = vertical != 0 ? vertical : horizontal;
                 if (step == 0) return null;
-                if (Page == View.RiderColor) player.riderColor = (player.riderColor + step + 7) % 7;
-                else player.bikeColor = (player.bikeColor + step + 7) % 7;
+                if (Page == View.RiderColor) player.riderColor = (player.riderColor + step + Colors.Length) % Colors.Length;
+                else player.bikeColor = (player.bikeColor + step + Colors.Length) % Colors.Length;
                 return "profile";
             case View.Stats:
                 if (select || back) Page = View.Root;

@@ -40,7 +40,7 @@ public sealed class RashWeaponNotice
     /// </summary>
     public static Rect Bounds(float width, float height)
     {
-        float scale = width / 320f;
+        float scale = width / RashMenuGraphics.Width;
         return new Rect((width - LabelWidth * scale) / 2f, height * .2f, LabelWidth * scale, LabelHeight * scale);
     }
     public void Dispose() { if (Texture) Object.Destroy(Texture); }
