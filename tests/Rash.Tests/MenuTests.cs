@@ -2,8 +2,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-7 (title screen, new game, continue, main menu and quit, select track, bike shop,
-/// options), then the rules of the menu, campaign and save classes that they rest on.
+/// Title screen, new game, continue, main menu and quit, select track, bike shop and options,
+/// then the rules of the menu, campaign and save classes that they rest on.
 /// </summary>
 public class MenuTests
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The race jobs (race, combat, hazards, police, results, level clear, pause, second chance) and the race rules.</summary>
+/// <summary>Race, combat, hazards, police, results, level clear, pause and second chance, and the race rules.</summary>
 public class RaceTests
 {
     static RashRaceState Race => Game.Get<RashRaceState>("race");

@@ -4,7 +4,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Rules of the first commit's own classes that the jobs rest on.</summary>
+/// <summary>Rules of combat, inventory, exit prompt, second chance, legacy import and controller lights.</summary>
 public class RuleTests
 {
     [Fact]
